@@ -33,9 +33,10 @@ namespace GaiaLib.Serialization
                 var root = JsonUtility.FromJson<PackageRoot>(srJson.ReadToEnd());
                 this.Version = root.version;
                 this.Id = root.id;
-                // Path.GetDirectoryName returns the parent of rootDir, not the folder's own name.
-                this.Title = root.title ?? Path.GetDirectoryName(rootDir);
+                // An empty title falls back to the folder's own name.
+                this.Title = !string.IsNullOrEmpty(root.title) ? root.title : Path.GetFileName(Path.GetFullPath(rootDir).TrimEnd(Path.DirectorySeparatorChar));
                 this.Comment = root.comment;
+                this.OutputDateTime = root.output_datetime;
                 this.CutBoxes = root.cutboxes;
                 this._sceneFileName = root.scene;
                 this._materialFileName = root.material;
@@ -65,7 +66,7 @@ namespace GaiaLib.Serialization
             {
                 var gltf = JsonUtility.FromJson<GltfRoot>(sr.ReadToEnd());
 
-                return Convert(gltf);
+                return GltfHelper.Convert(gltf);
             }
         }
 
@@ -121,48 +122,7 @@ namespace GaiaLib.Serialization
         }
         public byte[] LoadItemThumbnail(string name, int idx)
         {
-            if (_thumbnailFileName == string.Empty)
-                return null;
-            return File.ReadAllBytes(Path.Combine(_rootDir, _thumbnailFileName));
-        }
-
-        private SceneData Convert(GltfRoot gltf)
-        {
-            var data = new SceneData();
-            // Groups are the children of the first node of the first scene; other scenes and roots
-            // are ignored.
-            var groupNodes = gltf.nodes[gltf.scenes[0].nodes[0]].children.Select(idx => gltf.nodes[idx]);
-            foreach (var g in groupNodes)
-            {
-                var group = new Group()
-                {
-                    Id = g.extras.gaia_id,
-                    Name = g.name,
-                    Parts = GltfHelper.LoadPartList(gltf, g),
-                };
-                data.Groups.Add(group);
-            }
-            foreach (var m in gltf.materials)
-            {
-                var mat = new GaiaMaterial()
-                {
-                    Name = m.name
-                };
-                // Only a four-component factor is copied; any other length keeps the default
-                // white.
-                if (m.pbrMetallicRoughness?.baseColorFactor?.Count == 4)
-                {
-                    var f = m.pbrMetallicRoughness.baseColorFactor;
-                    // Color is a struct, so writing through the field changes the material's own
-                    // colour.
-                    mat.BaseColor.r = (float)f[0];
-                    mat.BaseColor.g = (float)f[1];
-                    mat.BaseColor.b = (float)f[2];
-                    mat.BaseColor.a = (float)f[3];
-                }
-                data.Materials.Add(mat);
-            }
-            return data;
+            return File.ReadAllBytes(Path.Combine(_rootDir, name));
         }
 
         #region IDisposable Support

@@ -108,6 +108,54 @@ namespace GaiaLib.Serialization
 
     internal static class GltfHelper
     {
+        public static SceneData Convert(GltfRoot gltf)
+        {
+            var scene = new SceneData();
+            foreach(var child in gltf.nodes[gltf.scenes[0].nodes[0]].children.Select(idx => gltf.nodes[idx]))
+            {
+                var group = new Group();
+                group.Id = child.extras.gaia_id;
+                group.Name = child.name;
+                group.Parts = GltfHelper.LoadPartList(gltf, child);
+                scene.Groups.Add(group);
+            }
+
+            foreach(var m in gltf.materials)
+            {
+                var mat = new GaiaMaterial();
+                mat.CatalogId = m.extras?.gaia_material ?? string.Empty;
+                mat.Name = m.name;
+                if (m.pbrMetallicRoughness?.baseColorFactor?.Count == 4)
+                {
+                    var f = m.pbrMetallicRoughness.baseColorFactor;
+                    mat.BaseColor.r = (float)f[0];
+                    mat.BaseColor.g = (float)f[1];
+                    mat.BaseColor.b = (float)f[2];
+                    mat.BaseColor.a = (float)f[3];
+                }
+
+                if (mat.Name.Contains("ステンレス") && string.IsNullOrEmpty(mat.CatalogId))
+                {
+                    mat.TypeHint = "Stainless";
+                }
+                else if (mat.Name.Contains("金") && string.IsNullOrEmpty(mat.CatalogId))
+                {
+                    mat.TypeHint = "Gold";
+                }
+                else if (mat.Name.Contains("銅") && string.IsNullOrEmpty(mat.CatalogId))
+                {
+                    mat.TypeHint = "Copper";
+                }
+                else if (mat.Name.Contains("銀") && string.IsNullOrEmpty(mat.CatalogId))
+                {
+                    mat.TypeHint = "Silver";
+                }
+
+                scene.Materials.Add(mat);
+            }
+            return scene;
+        }
+
         public static List<Part> LoadPartList(GltfRoot gltf, GltfNode node)
         {
             var list = new List<Part>(node.children.Count);

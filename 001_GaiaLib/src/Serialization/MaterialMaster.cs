@@ -24,9 +24,8 @@ namespace GaiaLib.Serialization
             {
                 var info = JsonUtility.FromJson<MasterData>(sr.ReadToEnd());
                 this.Comment = info.comment;
-                // Both branches give info.material, so an empty value is kept and the entry lookup
-                // in Load then fails.
-                _masterEntry = string.IsNullOrEmpty(info.material) ? info.material : info.material;
+                // An empty value falls back to the default entry name.
+                _masterEntry = string.IsNullOrEmpty(info.material) ? "material_master.csv" : info.material;
             }
         }
         public string Comment { get; private set; }
@@ -93,6 +92,8 @@ namespace GaiaLib.Serialization
                     IsMaster = false,
                     Entries = new List<MaterialEntry>()
                 };
+                reader.Read();
+                reader.ReadHeader();
                 while (reader.Read())
                 {
                     var entry = new MaterialEntry();
@@ -131,6 +132,8 @@ namespace GaiaLib.Serialization
                     IsMaster = true,
                     Entries = new List<MaterialEntry>()
                 };
+                reader.Read();
+                reader.ReadHeader();
                 while (reader.Read())
                 {
                     var entry = new MaterialEntry();

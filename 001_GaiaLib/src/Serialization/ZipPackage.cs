@@ -92,54 +92,6 @@ namespace GaiaLib.Serialization
             }
         }
 
-        private SceneData Convert(Serialization.GltfRoot gltf)
-        {
-            var scene = new SceneData();
-            foreach(var child in gltf.nodes[gltf.scenes[0].nodes[0]].children.Select(idx => gltf.nodes[idx]))
-            {
-                var group = new Group();
-                group.Id = child.extras.gaia_id;
-                group.Name = child.name;
-                group.Parts = GltfHelper.LoadPartList(gltf, child);
-                scene.Groups.Add(group);
-            }
-
-            foreach(var m in gltf.materials)
-            {
-                var mat = new GaiaMaterial();
-                mat.CatalogId = m.extras?.gaia_material ?? string.Empty;
-                mat.Name = m.name;
-                if (m.pbrMetallicRoughness?.baseColorFactor?.Count == 4)
-                {
-                    var f = m.pbrMetallicRoughness.baseColorFactor;
-                    mat.BaseColor.r = (float)f[0];
-                    mat.BaseColor.g = (float)f[1];
-                    mat.BaseColor.b = (float)f[2];
-                    mat.BaseColor.a = (float)f[3];
-                }
-
-                if (mat.Name.Contains("ステンレス") && string.IsNullOrEmpty(mat.CatalogId))
-                {
-                    mat.TypeHint = "Stainless";
-                }
-                else if (mat.Name.Contains("金") && string.IsNullOrEmpty(mat.CatalogId))
-                {
-                    mat.TypeHint = "Gold";
-                }
-                else if (mat.Name.Contains("銅") && string.IsNullOrEmpty(mat.CatalogId))
-                {
-                    mat.TypeHint = "Copper";
-                }
-                else if (mat.Name.Contains("銀") && string.IsNullOrEmpty(mat.CatalogId))
-                {
-                    mat.TypeHint = "Silver";
-                }
-
-                scene.Materials.Add(mat);
-            }
-            return scene;
-        }
-
         /// <summary>
         /// シーンデータを読み込む
         /// </summary>
@@ -150,7 +102,7 @@ namespace GaiaLib.Serialization
             {
                 var json = reader.ReadToEnd();
                 var gltf = JsonUtility.FromJson<Serialization.GltfRoot>(json);
-                return Convert(gltf);
+                return GltfHelper.Convert(gltf);
             }
         }
 

@@ -84,7 +84,7 @@ public class EstimateItem : MonoBehaviour
         string materialId = "";
         switch(estimationItem.AccountType)
         {
-            case EstimationAccountType.Simple:
+            case EstimationAccountType.Item:
                 {
                     materialId = estimationItem.GetSimpleItemMaterial();
                     material = service.GetMaterialEntryById(materialId);
@@ -92,7 +92,7 @@ public class EstimateItem : MonoBehaviour
                     volumeText = string.Format("{0:F0} {1}", estimationItem.GetTotalVolume(), "(個)");
                 }
                 break;
-            case EstimationAccountType.Tombstone:
+            case EstimationAccountType.Volume:
                 {
                     materialId = estimationItem.GetPrimaryMaterial();
                     material = service.GetMaterialEntryById(materialId);

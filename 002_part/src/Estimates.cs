@@ -225,7 +225,7 @@ public class Estimates : MonoBehaviour, IStoneMaterialHandler
     private void EstimateItemButtonClick(EstimateItem itemUi)
     {
         UnselectTombstoneAll();
-        var primaryOnly = (itemUi.estimationItem.AccountType == EstimationAccountType.Tombstone);
+        var primaryOnly = (itemUi.estimationItem.AccountType == EstimationAccountType.Volume);
 
         foreach (var g in itemUi.tombstoneGroups)
         {

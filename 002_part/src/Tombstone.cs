@@ -290,16 +290,16 @@ public class Tombstone : MonoBehaviour
 				partData.materialId = gaiaOriginalMaterials[part.Material].GaiaMaterialId;
 				partData.originalMaterialId = partData.materialId;
 				partData.isPrimary = true;
-				partData.noCutBox = part.Options.HasFlag(PartOptions.NoCutbox);
+				partData.noCutBox = part.Options.HasFlag(PartOption.NoCutBox);
 				// Decal and repeat-decal parts get no MeshCollider.
-				var useCollider = !part.Options.HasFlag(PartOptions.Decal) && !part.Options.HasFlag(PartOptions.RepeatDecal);
+				var useCollider = !part.Options.HasFlag(PartOption.Decal) && !part.Options.HasFlag(PartOption.DecalRepeat);
 
 				var pmd = pack.LoadPartMesh(part);
 				LoadMesh(partObject, pmd, useCollider);
 				partObject.transform.parent = groupObject.transform;
 				partObject.tag = "Tombstone";
 
-				if (part.Options.HasFlag(PartOptions.Billboard))
+				if (part.Options.HasFlag(PartOption.Billboard))
 				{
 					var billboard = partObject.AddComponent<Billboard>();
 					var mr = partObject.GetComponent<MeshRenderer>();
@@ -309,11 +309,11 @@ public class Tombstone : MonoBehaviour
 					billboard.pivot = new Vector3(centerVec.x, 0, centerVec.z);
 					billboardMaterials.Add(partData.materialId);
 				}
-				if (part.Options.HasFlag(PartOptions.Decal))
+				if (part.Options.HasFlag(PartOption.Decal))
 				{
 					decalMaterials.Add(partData.materialId);
 				}
-				if (part.Options.HasFlag(PartOptions.RepeatDecal))
+				if (part.Options.HasFlag(PartOption.DecalRepeat))
 				{
 					decalRepeatMaterials.Add(partData.materialId);
 				}
@@ -324,7 +324,7 @@ public class Tombstone : MonoBehaviour
 		materialTable = pack.LoadMaterialTable();
 		if (GlobalData.Instance.usesMaterialMaster)
 		{
-			using (var masterBuilder = MaterialMaster.Open(GlobalData.MaterialMasterFileName))
+			using (var masterBuilder = GaiaLib.Serialization.MaterialMaster.Open(GlobalData.MaterialMasterFileName))
 			{
 				var master = masterBuilder.Load();
 				var usings = new HashSet<string>(GetSceneUsedMaterials());

@@ -88,6 +88,7 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
+        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
 
         /// <summary>Active objects only, this one first, then its children depth first.</summary>
@@ -484,6 +485,7 @@ namespace UnityEngine
             try
             {
                 copy = CloneTree(original, parent, map);
+                copy.name = original.name + "(Clone)";
                 foreach (var pair in map)
                     if (pair.Value is Component c) Remap(c, map);
             }

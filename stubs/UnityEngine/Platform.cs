@@ -207,6 +207,9 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
+
+        /// <summary>The top objects of the scene, in the order they were made.</summary>
+        public GameObject[] GetRootGameObjects() => Engine.sceneObjects.Where(g => g.transform.parent == null).ToArray();
     }
 
     public static class SceneManager

@@ -1,0 +1,162 @@
+// Stand-in for the Unity player: it sets the paths, registers the resources, builds the scenes in
+// code, runs the frames and takes typed commands. The application's logic stays in 002_part.
+using System;
+using System.IO;
+using System.Linq;
+using TouchScript.Gestures;
+using TouchScript.Gestures.TransformGestures;
+using TouchScript.Pointers;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Player
+{
+    public static class Program
+    {
+        static bool quit;
+
+        public static int Main(string[] args)
+        {
+            var data = Environment.GetEnvironmentVariable("GAIA_DATA");
+            if (string.IsNullOrEmpty(data))
+                data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".gaia");
+            Application.persistentDataPath = Path.GetFullPath(data);
+            Application.temporaryCachePath = Path.Combine(Application.persistentDataPath, "cache");
+            Directory.CreateDirectory(Application.temporaryCachePath);
+            Application.streamingAssetsPath = FindStreamingAssets();
+            Application.version = "1.0";
+            WebCamTexture.deviceNames = (Environment.GetEnvironmentVariable("GAIA_WEBCAMS") ?? "")
+                .Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            Application.quitting += () => quit = true;
+
+            Scenes.Register();
+            Engine.LoadScene("Selection");
+            Engine.Frame();
+            Console.WriteLine("Gaia player: scene " + Engine.ActiveScene + ". Commands: click, toggle, tap, drag, pinch, url, frames, show, quit.");
+
+            string line;
+            while (!quit && (line = Console.In.ReadLine()) != null)
+            {
+                try
+                {
+                    Run(line.Trim());
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("error: " + e.Message);
+                }
+                if (!quit) Engine.Frame();
+            }
+            Engine.Unload();
+            PlayerPrefs.Save();
+            return 0;
+        }
+
+        /// <summary>002_part/StreamingAssets, looked for above the program and the current folder.</summary>
+        static string FindStreamingAssets()
+        {
+            foreach (var start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
+                for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+                {
+                    var path = Path.Combine(dir.FullName, "002_part", "StreamingAssets");
+                    if (Directory.Exists(path)) return path;
+                }
+            return Path.Combine(Directory.GetCurrentDirectory(), "002_part", "StreamingAssets");
+        }
+
+        static void Run(string line)
+        {
+            var parts = line.Split(' ', 2);
+            var arg = parts.Length > 1 ? parts[1].Trim() : "";
+            var nums = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            switch (parts[0])
+            {
+                case "":
+                    break;
+                case "click":
+                    var button = Find<Button>(arg);
+                    if (button.interactable) button.onClick.Invoke();
+                    break;
+                case "toggle":
+                    var toggle = Find<Toggle>(arg);
+                    if (toggle.interactable) toggle.isOn = !toggle.isOn;
+                    break;
+                case "tap":
+                    var point = new Vector2(float.Parse(nums[0]), float.Parse(nums[1]));
+                    foreach (var g in Live<PressGesture>()) g.Press(point);
+                    foreach (var g in Live<ReleaseGesture>()) g.Release(point);
+                    break;
+                case "drag":
+                    var buttons = nums.Length < 3 || nums[2] == "left" ? Pointer.PointerButtonState.FirstButtonPressed
+                        : nums[2] == "middle" ? Pointer.PointerButtonState.ThirdButtonPressed : Pointer.PointerButtonState.SecondButtonPressed;
+                    Gesture("TwoFingerMoveGesture").Move(Centre, new Vector2(float.Parse(nums[0]), float.Parse(nums[1])), 1f, buttons);
+                    break;
+                case "pinch":
+                    Gesture("ManipulationGesture").Move(Centre, Vector2.zero, float.Parse(nums[0]), Pointer.PointerButtonState.Nothing);
+                    break;
+                case "frames":
+                    for (int i = 1; i < int.Parse(nums[0]); i++) Engine.Frame();
+                    break;
+                case "show":
+                    Show();
+                    break;
+                case "quit":
+                    quit = true;
+                    break;
+                default:
+                    Console.WriteLine("unknown command: " + parts[0]);
+                    break;
+            }
+        }
+
+        static Vector2 Centre => new Vector2(Screen.width / 2f, Screen.height / 2f);
+
+        static ScreenTransformGesture Gesture(string field)
+        {
+            var controller = Live<CameraController>().FirstOrDefault() ?? throw new InvalidOperationException("no camera controller in this scene");
+            return (ScreenTransformGesture)typeof(CameraController).GetField(field).GetValue(controller);
+        }
+
+        static T[] Live<T>() where T : Component =>
+            Scenes.Roots().SelectMany(r => r.GetComponentsInChildren<T>()).ToArray();
+
+        /// <summary>An active component by object name, path (a/b/c) or the label of a child Text.</summary>
+        static T Find<T>(string name) where T : Component
+        {
+            var all = Live<T>();
+            return all.FirstOrDefault(c => c.gameObject.name == name)
+                ?? all.FirstOrDefault(c => Scenes.PathOf(c.transform).EndsWith("/" + name))
+                ?? all.FirstOrDefault(c => c.GetComponentsInChildren<Text>().Any(t => t.text == name))
+                ?? throw new InvalidOperationException("no active " + typeof(T).Name + " named " + name);
+        }
+
+        static void Show()
+        {
+            Console.WriteLine("scene " + Engine.ActiveScene);
+            foreach (var root in Scenes.Roots())
+                foreach (var t in root.GetComponentsInChildren<Transform>())
+                {
+                    var go = t.gameObject;
+                    var line = Scenes.PathOf(t);
+                    foreach (var c in go.GetComponents<Component>())
+                    {
+                        switch (c)
+                        {
+                            case Text text: line += " text=\"" + text.text.Replace("\n", "\\n") + "\""; break;
+                            case Toggle toggle: line += " isOn=" + toggle.isOn + (toggle.interactable ? "" : " disabled"); break;
+                            case RawImage raw: line += raw.texture == null ? " texture=none" : " texture=" + raw.texture.width + "x" + raw.texture.height; break;
+                            case Image image: line += " color=" + image.color; break;
+                            case MeshRenderer mr: line += " materials=[" + string.Join(", ", mr.sharedMaterials.Select(MaterialName)) + "]"; break;
+                            case Light light: line += " shadows=" + light.shadows; break;
+                            case Camera cam: line += " rect=" + cam.rect + " position=" + t.position; break;
+                        }
+                    }
+                    Console.WriteLine(line);
+                }
+            Console.WriteLine("skybox=" + MaterialName(RenderSettings.skybox) + " ambient=" + RenderSettings.ambientMode);
+        }
+
+        static string MaterialName(Material m) =>
+            m == null ? "none" : !string.IsNullOrEmpty(m.name) ? m.name : m.shader?.name + (m.mainTexture != null ? "+texture" : "");
+    }
+}

@@ -32,7 +32,7 @@ namespace Player
             Scenes.Register();
             Engine.LoadScene("Selection");
             Engine.Frame();
-            Console.WriteLine("Gaia player: scene " + Engine.ActiveScene + ". Commands: click, toggle, tap, drag, pinch, url, frames, show, quit.");
+            Console.WriteLine("Gaia player started. Commands: click, toggle, tap, drag, pinch, url, frames, show, quit.");
 
             string line;
             while (!quit && (line = Console.In.ReadLine()) != null)

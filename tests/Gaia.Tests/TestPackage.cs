@@ -61,6 +61,14 @@ namespace Gaia.Tests
             ("res/logo.png", new byte[] { 6 }),
         };
 
+        /// <summary>A path in the checkout, found above the test's folder.</summary>
+        public static string Repo(string relative)
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(dir.FullName, "stubs"))) dir = dir.Parent;
+            return Path.Combine(dir.FullName, relative);
+        }
+
         public static string TempDir()
         {
             var dir = Path.Combine(Path.GetTempPath(), "gaia-tests", Guid.NewGuid().ToString("N"));

@@ -45,7 +45,7 @@ namespace Player
                 {
                     Console.WriteLine("error: " + e.Message);
                 }
-                if (!quit) Engine.Frame();
+                if (!quit) Frame();
             }
             Engine.Unload();
             PlayerPrefs.Save();
@@ -87,15 +87,16 @@ namespace Player
                     foreach (var g in Live<ReleaseGesture>()) g.Release(point);
                     break;
                 case "drag":
+                    var start = nums.Length >= 5 ? new Vector2(float.Parse(nums[3]), float.Parse(nums[4])) : Centre;
                     var buttons = nums.Length < 3 || nums[2] == "left" ? Pointer.PointerButtonState.FirstButtonPressed
                         : nums[2] == "middle" ? Pointer.PointerButtonState.ThirdButtonPressed : Pointer.PointerButtonState.SecondButtonPressed;
-                    Gesture("TwoFingerMoveGesture").Move(Centre, new Vector2(float.Parse(nums[0]), float.Parse(nums[1])), 1f, buttons);
+                    Gesture("TwoFingerMoveGesture").Move(start, new Vector2(float.Parse(nums[0]), float.Parse(nums[1])), 1f, buttons);
                     break;
                 case "pinch":
                     Gesture("ManipulationGesture").Move(Centre, Vector2.zero, float.Parse(nums[0]), Pointer.PointerButtonState.Nothing);
                     break;
                 case "frames":
-                    for (int i = 1; i < int.Parse(nums[0]); i++) Engine.Frame();
+                    for (int i = 1; i < int.Parse(nums[0]); i++) Frame();
                     break;
                 case "show":
                     Show();
@@ -107,6 +108,15 @@ namespace Player
                     Console.WriteLine("unknown command: " + parts[0]);
                     break;
             }
+        }
+
+        /// <summary>One frame, at about 60 a second, so downloads go on while frames run.</summary>
+        static void Frame()
+        {
+            var start = DateTime.UtcNow;
+            Engine.Frame();
+            var rest = 16 - (int)(DateTime.UtcNow - start).TotalMilliseconds;
+            if (rest > 0) System.Threading.Thread.Sleep(rest);
         }
 
         static Vector2 Centre => new Vector2(Screen.width / 2f, Screen.height / 2f);
@@ -146,7 +156,11 @@ namespace Player
                             case Toggle toggle: line += " isOn=" + toggle.isOn + (toggle.interactable ? "" : " disabled"); break;
                             case RawImage raw: line += raw.texture == null ? " texture=none" : " texture=" + raw.texture.width + "x" + raw.texture.height; break;
                             case Image image: line += " color=" + image.color; break;
-                            case MeshRenderer mr: line += " materials=[" + string.Join(", ", mr.sharedMaterials.Select(MaterialName)) + "]"; break;
+                            case MeshRenderer mr:
+                                line += " materials=[" + string.Join(", ", mr.sharedMaterials.Select(MaterialName)) + "] triangles=" +
+                                    (go.GetComponent<MeshFilter>()?.sharedMesh?.triangles.Length / 3) + " position=" + t.position;
+                                if (t.rotation.eulerAngles != Vector3.zero) line += " rotation=" + t.rotation.eulerAngles;
+                                break;
                             case Light light: line += " shadows=" + light.shadows; break;
                             case Camera cam: line += " rect=" + cam.rect + " position=" + t.position; break;
                         }
@@ -156,7 +170,13 @@ namespace Player
             Console.WriteLine("skybox=" + MaterialName(RenderSettings.skybox) + " ambient=" + RenderSettings.ambientMode);
         }
 
-        static string MaterialName(Material m) =>
-            m == null ? "none" : !string.IsNullOrEmpty(m.name) ? m.name : m.shader?.name + (m.mainTexture != null ? "+texture" : "");
+        /// <summary>The material's name, else its shader and the colour of its texture.</summary>
+        static string MaterialName(Material m)
+        {
+            if (m == null) return "none";
+            if (!string.IsNullOrEmpty(m.name)) return m.name;
+            var c = (m.mainTexture as Texture2D)?.GetPixel(0, 0);
+            return m.shader?.name + (c == null ? "" : $"#{(int)(c.Value.r * 255):X2}{(int)(c.Value.g * 255):X2}{(int)(c.Value.b * 255):X2}");
+        }
     }
 }

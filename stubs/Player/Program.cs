@@ -7,6 +7,7 @@ using TouchScript.Gestures;
 using TouchScript.Gestures.TransformGestures;
 using TouchScript.Pointers;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Player
@@ -28,6 +29,8 @@ namespace Player
             WebCamTexture.deviceNames = (Environment.GetEnvironmentVariable("GAIA_WEBCAMS") ?? "")
                 .Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
             Application.quitting += () => quit = true;
+            // Screenshots go to the user's Pictures folder, which a new machine may not have yet.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures, Environment.SpecialFolderOption.DoNotVerify));
 
             Scenes.Register();
             Engine.LoadScene("Selection");
@@ -90,7 +93,10 @@ namespace Player
                     var start = nums.Length >= 5 ? new Vector2(float.Parse(nums[3]), float.Parse(nums[4])) : Centre;
                     var buttons = nums.Length < 3 || nums[2] == "left" ? Pointer.PointerButtonState.FirstButtonPressed
                         : nums[2] == "middle" ? Pointer.PointerButtonState.ThirdButtonPressed : Pointer.PointerButtonState.SecondButtonPressed;
-                    Gesture("TwoFingerMoveGesture").Move(start, new Vector2(float.Parse(nums[0]), float.Parse(nums[1])), 1f, buttons);
+                    var delta = new Vector2(float.Parse(nums[0]), float.Parse(nums[1]));
+                    foreach (var g in Live<PressGesture>()) g.Press(start);
+                    Gesture("TwoFingerMoveGesture").Move(start, delta, 1f, buttons);
+                    foreach (var g in Live<ReleaseGesture>()) g.Release(start + delta);
                     break;
                 case "pinch":
                     Gesture("ManipulationGesture").Move(Centre, Vector2.zero, float.Parse(nums[0]), Pointer.PointerButtonState.Nothing);
@@ -130,10 +136,17 @@ namespace Player
         static T[] Live<T>() where T : Component =>
             Scenes.Roots().SelectMany(r => r.GetComponentsInChildren<T>()).ToArray();
 
-        /// <summary>An active component by object name, path (a/b/c) or the label of a child Text.</summary>
+        /// <summary>
+        /// An active component by object name, path (a/b/c) or the label of a child Text; NAME#N takes
+        /// the N-th of those with that name.
+        /// </summary>
         static T Find<T>(string name) where T : Component
         {
             var all = Live<T>();
+            var hash = name.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out var n))
+                return all.Where(c => c.gameObject.name == name.Substring(0, hash)).ElementAtOrDefault(n - 1)
+                    ?? throw new InvalidOperationException("no active " + typeof(T).Name + " " + name);
             return all.FirstOrDefault(c => c.gameObject.name == name)
                 ?? all.FirstOrDefault(c => Scenes.PathOf(c.transform).EndsWith("/" + name))
                 ?? all.FirstOrDefault(c => c.GetComponentsInChildren<Text>().Any(t => t.text == name))
@@ -155,20 +168,25 @@ namespace Player
                             case Text text: line += " text=\"" + text.text.Replace("\n", "\\n") + "\""; break;
                             case Toggle toggle: line += " isOn=" + toggle.isOn + (toggle.interactable ? "" : " disabled"); break;
                             case RawImage raw: line += raw.texture == null ? " texture=none" : " texture=" + raw.texture.width + "x" + raw.texture.height; break;
-                            case Image image: line += " color=" + image.color; break;
+                            case Image image: line += " color=" + image.color + (image.sprite == null ? "" : " sprite=" + image.sprite.name); break;
                             case MeshRenderer mr:
                                 line += " materials=[" + string.Join(", ", mr.sharedMaterials.Select(MaterialName)) + "] triangles=" +
                                     (go.GetComponent<MeshFilter>()?.sharedMesh?.triangles.Length / 3) + " position=" + t.position;
+                                if (go.GetComponent<Collider>() != null) line += " collider";
                                 if (t.rotation.eulerAngles != Vector3.zero) line += " rotation=" + t.rotation.eulerAngles;
                                 break;
-                            case Light light: line += " shadows=" + light.shadows; break;
+                            case Light light: line += " shadows=" + light.shadows + " rotation=" + t.rotation.eulerAngles; break;
+                            case Button b when b.colors.normalColor.r != 1 || b.colors.normalColor.b != 1: line += " normalColor=" + b.colors.normalColor; break;
                             case Camera cam: line += " rect=" + cam.rect + " position=" + t.position; break;
                         }
                     }
                     Console.WriteLine(line);
                 }
-            Console.WriteLine("skybox=" + MaterialName(RenderSettings.skybox) + " ambient=" + RenderSettings.ambientMode);
+            Console.WriteLine("skybox=" + MaterialName(RenderSettings.skybox) + " ambient=" + RenderSettings.ambientMode +
+                " reflection=" + RenderSettings.defaultReflectionMode + " selected=" + (EventSystem.current?.currentSelectedGameObject?.name ?? "none"));
         }
+
+        static int Byte(float f) => (int)Math.Round(f * 255);
 
         /// <summary>The material's name, else its shader and the colour of its texture.</summary>
         static string MaterialName(Material m)
@@ -176,7 +194,7 @@ namespace Player
             if (m == null) return "none";
             if (!string.IsNullOrEmpty(m.name)) return m.name;
             var c = (m.mainTexture as Texture2D)?.GetPixel(0, 0);
-            return m.shader?.name + (c == null ? "" : $"#{(int)(c.Value.r * 255):X2}{(int)(c.Value.g * 255):X2}{(int)(c.Value.b * 255):X2}");
+            return m.shader?.name + (c == null ? "" : $"#{Byte(c.Value.r):X2}{Byte(c.Value.g):X2}{Byte(c.Value.b):X2}");
         }
     }
 }

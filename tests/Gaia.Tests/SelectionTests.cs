@@ -73,7 +73,7 @@ namespace Gaia.Tests
         public void CommandLineDesignOpensAndOtherExtensionIsIgnored()
         {
             var player = new PlayerRun();
-            Assert.Contains("Integration", player.Run("show", TestPackage.Mgs()));
+            Assert.Contains("scene Integration", player.Run("show", TestPackage.Mgs()));
             Assert.Contains("scene Selection", player.Run("show", Path.ChangeExtension(TestPackage.Mgs(), ".txt")));
         }
 

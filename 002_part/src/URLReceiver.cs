@@ -46,12 +46,13 @@ public class URLReceiver : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        var url = "";
+        var url = nativeGetUrl();
 
         if (url.Length == 0)
         {
             return;
         }
+        nativeResetUrl();
         var uri = new Uri(url);
 
         Debug.Log("uri-scheme:" + uri.Scheme + "  uri-abs-path:" + uri.AbsolutePath);

@@ -86,6 +86,7 @@ namespace Player
         static void BuildIntegration()
         {
             Obj("EventSystem", null, typeof(EventSystem));
+            Obj("URLReceiver", null, typeof(URLReceiver));
 
             var sun = new GameObject("Sun");
             sun.AddComponent<Light>();

@@ -32,6 +32,7 @@ namespace Player
             // Screenshots go to the user's Pictures folder, which a new machine may not have yet.
             Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures, Environment.SpecialFolderOption.DoNotVerify));
 
+            Native.Map();
             Scenes.Register();
             Engine.LoadScene("Selection");
             Engine.Frame();
@@ -100,6 +101,9 @@ namespace Player
                     break;
                 case "pinch":
                     Gesture("ManipulationGesture").Move(Centre, Vector2.zero, float.Parse(nums[0]), Pointer.PointerButtonState.Nothing);
+                    break;
+                case "url":
+                    Native.SetUrl(arg);
                     break;
                 case "frames":
                     for (int i = 1; i < int.Parse(nums[0]); i++) Frame();

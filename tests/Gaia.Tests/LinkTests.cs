@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace Gaia.Tests
+{
+    public class LinkTests
+    {
+        static string Link(string path) => new Uri(path).AbsoluteUri;
+
+        [Fact]
+        public void MasterLinkInstallsTheMasterAndRemovesTheFile()
+        {
+            var player = new PlayerRun();
+            var mgt = TestPackage.Mgt();
+            var output = player.Run("url " + Link(mgt) + ";show");
+            Assert.Contains("/Canvas/Master/Comment text=\"[master note]\"", output);
+            Assert.Contains("UseMaster isOn=True", output);
+            Assert.False(File.Exists(mgt));
+            Assert.True(File.Exists(Path.Combine(player.Data, "material_master.mgt")));
+        }
+
+        [Fact]
+        public void DesignLinkIsCopiedUnderTheFirstFreeNameAndOpened()
+        {
+            var player = new PlayerRun();
+            var mgs = TestPackage.Mgs("abc.mgs");
+            var output = player.Run("url " + Link(mgs) + ";show;url " + Link(mgs) + ";url " + Link(mgs) + ";show");
+            Assert.Contains("scene Integration", output);
+            Assert.DoesNotContain("scene Selection", output);
+            foreach (var name in new[] { "abc.mgs", "abc-1.mgs", "abc-2.mgs" })
+                Assert.True(File.Exists(Path.Combine(player.Designs, name)), name);
+            Assert.True(File.Exists(mgs));
+        }
+
+        [Fact]
+        public void DownloadLinkFetchesTheDesignAndGoesBackToSelection()
+        {
+            var folder = TestPackage.TempDir();
+            Directory.CreateDirectory(Path.Combine(folder, "designs"));
+            File.Copy(TestPackage.Mgs(), Path.Combine(folder, "designs", "remote.mgs"));
+            using (var server = new CatalogServer.Server(folder, 0))
+            {
+                var player = new PlayerRun();
+                player.Environment["http_proxy"] = "http://127.0.0.1:" + server.Port;
+                var link = "tombstonedownload://download?url=" + Uri.EscapeDataString("http://gaia.example/designs/remote.mgs");
+                var output = player.Run("url " + link + ";frames 30;show", TestPackage.Mgs());
+                Assert.Contains("scene Selection", output);
+                Assert.Contains("Thumbnail(Clone)/Name text=\"remote\"", output);
+                Assert.True(File.Exists(Path.Combine(player.Designs, "remote.mgs")));
+            }
+        }
+    }
+}

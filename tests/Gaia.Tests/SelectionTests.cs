@@ -47,10 +47,11 @@ namespace Gaia.Tests
         {
             var player = new PlayerRun();
             Assert.Contains("UseMaster isOn=False disabled", player.Run("click Import;;show"));
-            var output = player.Run("click Import;" + TestPackage.Mgt() + ";show;toggle UseMaster;toggle UseMaster;click Sample;click Open");
+            var output = player.Run("click Import;" + TestPackage.Mgt() + ";show;toggle UseMaster;toggle UseMaster;click Sample;click Open;show");
             Assert.Contains("Comment text=\"[master note]\"", output);
             Assert.Contains("UseMaster isOn=True\n", output);
             Assert.True(File.Exists(Path.Combine(player.Data, "material_master.mgt")));
+            Assert.Contains("scene Integration", output);
             Assert.Contains("UseMaster isOn=True\n", player.Run("show"));
         }
 

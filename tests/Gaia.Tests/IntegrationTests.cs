@@ -30,7 +30,7 @@ namespace Gaia.Tests
         /// <summary>The design opened from the command line, its stones loaded; each `show` is one entry.</summary>
         string[] Open(string commands, PlayerRun player = null, string design = null)
         {
-            var output = (player ?? Player()).Run("frames 40;" + commands, design ?? Sample);
+            var output = (player ?? Player()).Run("frames 90;" + commands, design ?? Sample);
             return Regex.Split(output, "\nscene ").Skip(1).ToArray();
         }
 

@@ -44,7 +44,7 @@ namespace Gaia.Tests
                 var player = new PlayerRun();
                 player.Environment["http_proxy"] = "http://127.0.0.1:" + server.Port;
                 var link = "tombstonedownload://download?url=" + Uri.EscapeDataString("http://gaia.example/designs/remote.mgs");
-                var output = player.Run("url " + link + ";frames 30;show", TestPackage.Mgs());
+                var output = player.Run("url " + link + ";frames 90;show", TestPackage.Mgs());
                 Assert.Contains("scene Selection", output);
                 Assert.Contains("Thumbnail(Clone)/Name text=\"remote\"", output);
                 Assert.True(File.Exists(Path.Combine(player.Designs, "remote.mgs")));

@@ -170,8 +170,6 @@ namespace UnityEngine
             c.Step();
             return c;
         }
-
-        public void StopAllCoroutines() => Engine.coroutines.RemoveAll(c => c.owner == this);
     }
 
     public sealed class Coroutine

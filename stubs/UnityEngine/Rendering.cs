@@ -43,7 +43,6 @@ namespace UnityEngine
         public void SetVertices(List<Vector3> v) => _vertices = new List<Vector3>(v);
         public void SetNormals(List<Vector3> n) => _normals = n == null ? new List<Vector3>() : new List<Vector3>(n);
         public void SetUVs(int channel, List<Vector2> uvs) => _uv = uvs == null ? new List<Vector2>() : new List<Vector2>(uvs);
-        public int[] GetTriangles(int submesh) => _submeshes[submesh].ToArray();
 
         public void SetTriangles(List<int> indices, int submesh) => SetTriangles(indices.ToArray(), submesh);
 
@@ -206,9 +205,10 @@ namespace UnityEngine
         public Vector3 center = Vector3.zero;
         public Vector3 size = Vector3.one;
 
+        static readonly Mesh cube = Mesh.Cube();
+
         internal override IEnumerable<(Vector3, Vector3, Vector3)> LocalTriangles()
         {
-            var cube = Mesh.Cube();
             var v = cube.vertices.Select(p => center + Vector3.Scale(p, size)).ToArray();
             var t = cube.triangles;
             for (int i = 0; i < t.Length; i += 3) yield return (v[t[i]], v[t[i + 1]], v[t[i + 2]]);

@@ -119,7 +119,6 @@ namespace UnityEngine
             if (x >= 0 && y >= 0 && x < width && y < width) faces[(int)face][y * width + x] = c;
         }
 
-        public Color GetPixel(CubemapFace face, int x, int y) => faces[(int)face][y * width + x];
         public void Apply() { }
     }
 

@@ -75,9 +75,8 @@ namespace CatalogServer
 
         public static void Main(string[] args)
         {
-            var port = args.Length > 0 ? int.Parse(args[0]) : int.Parse(Environment.GetEnvironmentVariable("GAIA_CATALOG_PORT") ?? "8080");
-            var folder = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "catalog");
-            if (args.Length <= 1 && !Directory.Exists(folder)) folder = Path.Combine("stubs", "catalog");
+            var port = args.Length > 0 ? int.Parse(args[0]) : 8080;
+            var folder = args.Length > 1 ? args[1] : Path.Combine("stubs", "catalog");
             using (var server = new Server(folder, port))
             {
                 Console.WriteLine("Catalogue server on http://127.0.0.1:" + server.Port + "/ serving " + Path.GetFullPath(folder));

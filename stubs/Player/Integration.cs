@@ -85,6 +85,7 @@ namespace Player
 
         static void BuildIntegration()
         {
+            RenderSettings.skybox = new Material(Shader.Find("Skybox/Procedural")) { name = "Default-Skybox" };
             Obj("EventSystem", null, typeof(EventSystem));
             Obj("URLReceiver", null, typeof(URLReceiver));
 
@@ -231,7 +232,7 @@ namespace Player
 
         static ControlButtons ControlButton(string name, Transform parent, string method, object arg = null)
         {
-            var go = Obj(name, parent, typeof(Image), typeof(Button));
+            var go = Button(name, parent, null, null);
             var control = go.AddComponent<ControlButtons>();
             go.GetComponent<Button>().onClick.AddPersistentListener(control, method, arg);
             return control;

@@ -43,6 +43,8 @@ namespace Player
             {
                 try
                 {
+                    // In Unity no input reaches a scene before its Start methods have run.
+                    Engine.StartNew();
                     Run(line.Trim());
                 }
                 catch (Exception e)

@@ -10,13 +10,14 @@ namespace Kakera
     {
         public delegate void ImageDelegate(string path);
 
-        /// <summary>Raised with the picked path; "" is a cancel.</summary>
+        /// <summary>Raised with the picked path only; a cancel raises nothing.</summary>
         public event ImageDelegate Completed;
 
         public void Show(string title, string outputFileName, int maxSize)
         {
             Console.WriteLine(title + " (image path, empty to cancel):");
-            Completed?.Invoke(Console.In.ReadLine()?.Trim() ?? "");
+            string path = Console.In.ReadLine()?.Trim();
+            if (!string.IsNullOrEmpty(path)) Completed?.Invoke(path);
         }
     }
 }

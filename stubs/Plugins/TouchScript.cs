@@ -19,16 +19,14 @@ namespace TouchScript.Pointers
         }
 
         public PointerButtonState Buttons;
-        public Vector2 Position;
     }
 }
 
 namespace TouchScript.Hit
 {
-    /// <summary>What a pointer hit; the gestures here report screen positions only.</summary>
+    /// <summary>What a pointer hit; kept because 002_part names its namespace. The gestures here report screen positions only.</summary>
     public struct HitData
     {
-        public Transform Target;
     }
 }
 
@@ -46,32 +44,28 @@ namespace TouchScript.Gestures
         public void Cancel() => State = GestureState.Cancelled;
 
         protected void Raise(EventHandler<EventArgs> handler) => handler?.Invoke(this, EventArgs.Empty);
+
+        /// <summary>A press or a release at a screen point (the Player's tap).</summary>
+        protected void Recognize(Vector2 position, EventHandler<EventArgs> handler)
+        {
+            ScreenPosition = position;
+            State = GestureState.Recognized;
+            Raise(handler);
+        }
     }
 
     public class PressGesture : Gesture
     {
         public event EventHandler<EventArgs> Pressed;
 
-        /// <summary>A press at a screen point (the Player's tap).</summary>
-        public void Press(Vector2 position)
-        {
-            ScreenPosition = position;
-            State = GestureState.Recognized;
-            Raise(Pressed);
-        }
+        public void Press(Vector2 position) => Recognize(position, Pressed);
     }
 
     public class ReleaseGesture : Gesture
     {
         public event EventHandler<EventArgs> Released;
 
-        /// <summary>A release at a screen point (the Player's tap).</summary>
-        public void Release(Vector2 position)
-        {
-            ScreenPosition = position;
-            State = GestureState.Recognized;
-            Raise(Released);
-        }
+        public void Release(Vector2 position) => Recognize(position, Released);
     }
 }
 
@@ -92,7 +86,7 @@ namespace TouchScript.Gestures.TransformGestures
         public void Move(Vector2 position, Vector2 delta, float scale, Pointer.PointerButtonState buttons)
         {
             ScreenPosition = position;
-            ActivePointers = new List<Pointer> { new Pointer { Buttons = buttons, Position = position } };
+            ActivePointers = new List<Pointer> { new Pointer { Buttons = buttons } };
             DeltaPosition = Vector3.zero;
             DeltaScale = 1f;
             State = GestureState.Began;

@@ -47,8 +47,6 @@ namespace UnityEngine
         public string tag = "Untagged";
         public Transform transform { get; private set; }
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, new Type[0]) { }
 
         public GameObject(string name, params Type[] components)
@@ -138,7 +136,6 @@ namespace UnityEngine
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
-        public void SendMessage(string methodName) => gameObject.SendMessage(methodName);
     }
 
     public class Behaviour : Component
@@ -345,6 +342,7 @@ namespace UnityEngine
             }
             Unload();
             ActiveScene = name;
+            RenderSettings.Reset();
             loading = true;
             try { build(); }
             finally { loading = false; }
@@ -367,13 +365,7 @@ namespace UnityEngine
         public static void Frame()
         {
             frameCount++;
-            List<MonoBehaviour> toStart;
-            while ((toStart = Running().Where(b => !b.started).ToList()).Count > 0)
-                foreach (var b in toStart)
-                {
-                    b.started = true;
-                    Call(b, "Start");
-                }
+            StartNew();
             foreach (var b in Running().ToList())
                 if (b.gameObject.Live && b.enabled) Call(b, "Update");
             StepCoroutines(false);
@@ -386,6 +378,18 @@ namespace UnityEngine
                 pendingScene = null;
                 LoadScene(name);
             }
+        }
+
+        /// <summary>Calls Start on the behaviours that have not started yet, as before any input.</summary>
+        public static void StartNew()
+        {
+            List<MonoBehaviour> toStart;
+            while ((toStart = Running().Where(b => !b.started).ToList()).Count > 0)
+                foreach (var b in toStart)
+                {
+                    b.started = true;
+                    Call(b, "Start");
+                }
         }
 
         static IEnumerable<MonoBehaviour> Running() =>

@@ -49,10 +49,9 @@ namespace UnityEngine
 
     public static class Input
     {
-        /// <summary>Keys held down, set by the Player.</summary>
-        public static readonly HashSet<KeyCode> heldKeys = new HashSet<KeyCode>();
-        public static bool GetKey(KeyCode key) => heldKeys.Contains(key);
-        public static DeviceOrientation deviceOrientation { get; set; } = DeviceOrientation.LandscapeLeft;
+        /// <summary>No key is held: the Player's drag names the mouse button instead.</summary>
+        public static bool GetKey(KeyCode key) => false;
+        public static DeviceOrientation deviceOrientation { get; } = DeviceOrientation.LandscapeLeft;
     }
 
     /// <summary>Kept in PlayerPrefs.json in persistentDataPath, so values survive a restart once saved.</summary>
@@ -99,14 +98,13 @@ namespace UnityEngine
     }
 
     /// <summary>Downloads over file:// and http(s):// through HttpClient, so the http_proxy setting applies.</summary>
-    public class WWW : YieldInstruction, IDisposable
+    public class WWW : YieldInstruction
     {
         static readonly HttpClient client = new HttpClient();
         readonly Task<byte[]> task;
         Texture2D _texture;
 
         public string url { get; }
-        public string error { get; private set; }
 
         public WWW(string url)
         {
@@ -138,7 +136,7 @@ namespace UnityEngine
             get
             {
                 try { return task.GetAwaiter().GetResult(); }
-                catch (Exception e) { error = e.Message; return new byte[0]; }
+                catch (Exception) { return new byte[0]; }
             }
         }
 
@@ -160,13 +158,11 @@ namespace UnityEngine
         }
 
         public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s);
-        public void Dispose() { }
     }
 
     public struct WebCamDevice
     {
         public string name { get; internal set; }
-        public bool isFrontFacing { get; internal set; }
     }
 
     /// <summary>The device list comes from the Player's setting; nothing is captured.</summary>
@@ -176,7 +172,7 @@ namespace UnityEngine
         readonly int requestedWidth, requestedHeight;
 
         public static WebCamDevice[] devices =>
-            deviceNames.Select((n, i) => new WebCamDevice { name = n, isFrontFacing = i == 0 }).ToArray();
+            deviceNames.Select(n => new WebCamDevice { name = n }).ToArray();
 
         public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight)
         {
@@ -229,7 +225,7 @@ namespace UnityEngine.Networking
         public override bool isDone => request.isDone;
     }
 
-    public class UnityWebRequest : IDisposable
+    public class UnityWebRequest
     {
         internal System.Threading.Tasks.Task<byte[]> task;
         public string url { get; }
@@ -241,8 +237,6 @@ namespace UnityEngine.Networking
             task = WWW.Fetch(url);
             return new UnityWebRequestAsyncOperation(this);
         }
-
-        public void Dispose() { }
     }
 
     public static class UnityWebRequestTexture

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum PrimitiveType { Cube }
     public enum LightShadows { None, Hard, Soft }
     public enum FogMode { Linear = 1, Exponential, ExponentialSquared }
 
@@ -116,14 +116,12 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material[] _materials = new Material[0];
-        public bool enabled = true;
         public Material sharedMaterial
         {
             get => _materials.Length > 0 ? _materials[0] : null;
             set => _materials = new[] { value };
         }
         public Material[] sharedMaterials { get => _materials.ToArray(); set => _materials = value.ToArray(); }
-        public Material material { get => sharedMaterial; set => sharedMaterial = value; }
 
         /// <summary>The mesh bounds taken to world space.</summary>
         public Bounds bounds
@@ -153,14 +151,11 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point;
-        public float distance;
         public Collider collider;
-        public Transform transform => collider?.transform;
     }
 
     public abstract class Collider : Component
     {
-        public bool enabled = true;
         internal abstract IEnumerable<(Vector3, Vector3, Vector3)> LocalTriangles();
 
         /// <summary>The nearest crossing of the ray with this collider's triangles, in world space.</summary>
@@ -223,13 +218,13 @@ namespace UnityEngine
             hit = default;
             float best = maxDistance;
             bool found = false;
-            foreach (var c in Engine.sceneObjects.Where(g => g.Live).SelectMany(g => g.components.OfType<Collider>()).Where(c => c.enabled).ToList())
+            foreach (var c in Engine.sceneObjects.Where(g => g.Live).SelectMany(g => g.components.OfType<Collider>()).ToList())
             {
                 var t = c.Raycast(ray);
                 if (t != null && t <= best)
                 {
                     best = t.Value;
-                    hit = new RaycastHit { point = ray.origin + ray.direction * best, distance = best, collider = c };
+                    hit = new RaycastHit { point = ray.origin + ray.direction * best, collider = c };
                     found = true;
                 }
             }
@@ -267,8 +262,7 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        public readonly List<string> triggers = new List<string>();
-        public void SetTrigger(string name) => triggers.Add(name);
+        public void SetTrigger(string name) { }
     }
 
     public class Shader : Object
@@ -311,7 +305,6 @@ namespace UnityEngine
         public void SetTexture(int id, Texture t) => textures[id] = t;
         public Texture GetTexture(int id) => textures.TryGetValue(id, out var t) ? t : null;
         public void SetFloat(int id, float f) => floats[id] = f;
-        public float GetFloat(int id) => floats.TryGetValue(id, out var f) ? f : 0f;
         public Texture mainTexture => GetTexture(Shader.PropertyToID("_MainTex"));
     }
 
@@ -324,6 +317,18 @@ namespace UnityEngine
         public static Cubemap customReflection;
         public static Rendering.AmbientMode ambientMode;
         public static Color ambientSkyColor;
+
+        /// <summary>Each scene holds its own settings: a scene load starts from these, then its own.</summary>
+        internal static void Reset()
+        {
+            fogMode = FogMode.ExponentialSquared;
+            fogDensity = 0.01f;
+            skybox = null;
+            defaultReflectionMode = Rendering.DefaultReflectionMode.Skybox;
+            customReflection = null;
+            ambientMode = Rendering.AmbientMode.Skybox;
+            ambientSkyColor = new Color(0.212f, 0.227f, 0.259f);
+        }
     }
 
     public static class DynamicGI

@@ -98,13 +98,11 @@ namespace UnityEngine.UI
 
     public struct ColorBlock
     {
-        public Color normalColor, highlightedColor, pressedColor, disabledColor;
+        public Color normalColor, disabledColor;
 
         public static ColorBlock defaultColorBlock => new ColorBlock
         {
             normalColor = Color.white,
-            highlightedColor = new Color(0.96f, 0.96f, 0.96f),
-            pressedColor = new Color(0.78f, 0.78f, 0.78f),
             disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f),
         };
     }

@@ -178,7 +178,7 @@ namespace Gaia.Tests
         public void BackdropsSetSkyLightGroundAndPhoto()
         {
             var shows = Open("click BackgroundButton;click ThumbnailButton(Clone)#2;show;click ThumbnailButton(Clone)#5;show;" +
-                "click ThumbnailButton(Clone)#3;show;click ThumbnailButton(Clone)#4;" + Png() + ";show");
+                "click ThumbnailButton(Clone)#3;show;click ThumbnailButton(Clone)#4;" + TestPackage.Png(40, 30) + ";show");
             Assert.Equal(6, Regex.Matches(shows[0], "BackgroundSetting/.*ThumbnailButton\\(Clone\\)/Image texture=16x16").Count);
             Assert.Contains("skybox=SkyboxPlus/Cubemap ambient=Skybox reflection=Custom", shows[0]);
             Assert.Contains("/Sun shadows=Soft rotation=(50.00, 30.00, 0.00)", shows[0]);
@@ -186,14 +186,7 @@ namespace Gaia.Tests
             Assert.Contains("reflection=Skybox", shows[2]);
             Assert.DoesNotContain("/Ground ", shows[2]);
             Assert.Contains("/PictureCanvas/PictureRenderPanel texture=40x30", shows[3]);
-            Assert.Contains("skybox=none", shows[3]);
-        }
-
-        static string Png()
-        {
-            var path = Path.Combine(TestPackage.TempDir(), "photo.png");
-            File.WriteAllBytes(path, new UnityEngine.Texture2D(40, 30).EncodeToPNG());
-            return path;
+            Assert.Contains("skybox=Default-Skybox", shows[3]);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Gaia.Tests
@@ -25,11 +26,11 @@ namespace Gaia.Tests
         {
             var player = new PlayerRun();
             var mgs = TestPackage.Mgs("abc.mgs");
-            var output = player.Run("url " + Link(mgs) + ";show;url " + Link(mgs) + ";url " + Link(mgs) + ";show");
+            var output = player.Run("url " + Link(mgs) + ";show;url " + Link(mgs) + ";url " + Link(mgs) + ";show;frames 5");
             Assert.Contains("scene Integration", output);
             Assert.DoesNotContain("scene Selection", output);
-            foreach (var name in new[] { "abc.mgs", "abc-1.mgs", "abc-2.mgs" })
-                Assert.True(File.Exists(Path.Combine(player.Designs, name)), name);
+            Assert.Equal(new[] { "Sample.mgs", "abc-1.mgs", "abc-2.mgs", "abc.mgs" },
+                Directory.GetFiles(player.Designs).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
             Assert.True(File.Exists(mgs));
         }
 

@@ -7,14 +7,6 @@ namespace Gaia.Tests
 {
     public class SelectionTests
     {
-        static string Png(int w, int h)
-        {
-            var tex = new UnityEngine.Texture2D(w, h);
-            var path = Path.Combine(TestPackage.TempDir(), "picture.png");
-            File.WriteAllBytes(path, tex.EncodeToPNG());
-            return path;
-        }
-
         [Fact]
         public void SampleIsCopiedOnceAndDroppedDesignIsListed()
         {
@@ -59,7 +51,7 @@ namespace Gaia.Tests
         public void BackgroundIsChosenRememberedAndReset()
         {
             var player = new PlayerRun();
-            var picture = Png(40, 30);
+            var picture = TestPackage.Png(40, 30);
             Assert.Contains("BackgroundPanel texture=40x30", player.Run("click ChangeBackground;" + picture + ";show"));
             var output = player.Run("show;click ChangeBackground;;show;click ResetBackground;show");
             var shows = Regex.Split(output, "scene Selection").Skip(1).ToArray();

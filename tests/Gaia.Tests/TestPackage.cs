@@ -87,6 +87,14 @@ namespace Gaia.Tests
             return path;
         }
 
+        /// <summary>A blank picture of the given size, as a PNG file.</summary>
+        public static string Png(int w, int h)
+        {
+            var path = Path.Combine(TempDir(), "picture.png");
+            File.WriteAllBytes(path, new UnityEngine.Texture2D(w, h).EncodeToPNG());
+            return path;
+        }
+
         public static string Mgs(string name = "design.mgs") => Zip(Path.Combine(TempDir(), name), Entries());
 
         public static string Mgt(string material = "") => Zip(Path.Combine(TempDir(), "master.mgt"),

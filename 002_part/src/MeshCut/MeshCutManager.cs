@@ -23,13 +23,16 @@ namespace MeshCut
             public Vector2 uv;
             public Vector3 boxPosition;
 
-            public static Vertex Lerp(Vertex a, Vertex b, float t) => new Vertex
+            public static Vertex Lerp(Vertex a, Vertex b, float t)
             {
-                position = Vector3.Lerp(a.position, b.position, t),
-                normal = Vector3.Lerp(a.normal, b.normal, t).normalized,
-                uv = Vector3.Lerp(a.uv, b.uv, t),
-                boxPosition = Vector3.Lerp(a.boxPosition, b.boxPosition, t),
-            };
+                return new Vertex
+                {
+                    position = Vector3.Lerp(a.position, b.position, t),
+                    normal = Vector3.Lerp(a.normal, b.normal, t).normalized,
+                    uv = Vector3.Lerp(a.uv, b.uv, t),
+                    boxPosition = Vector3.Lerp(a.boxPosition, b.boxPosition, t),
+                };
+            }
         }
 
         Bounds boxBounds;

@@ -87,8 +87,10 @@ public class MaterialInfo : MonoBehaviour
             // index-aligned with catalogNames.
             try
             {
-                metallics.Add(float.Parse(sp[3]));
-                smoothnesses.Add(float.Parse(sp[4]));
+                var metallic = float.Parse(sp[3]);
+                var smoothness = float.Parse(sp[4]);
+                metallics.Add(metallic);
+                smoothnesses.Add(smoothness);
             } catch (FormatException)
             {
                 // ignored

@@ -97,7 +97,7 @@ public class Tombstone : MonoBehaviour
 			}
 
 
-			foreach (MeshFilter cut in GetComponentsInChildren<MeshFilter>())
+			foreach (MeshFilter cut in GetComponentsInChildren<MeshFilter>(true))
 			{
 				var cutBox = cutBoxList[0];
 				originalMeshes.Add(cut.gameObject, cut.sharedMesh);
@@ -546,9 +546,8 @@ public class Tombstone : MonoBehaviour
 
 	public void EnableCutBox(bool val)
 	{
-		// Inactive children are not returned by GetComponentsInChildren, so hidden groups keep
-		// whichever mesh they had.
-		foreach (MeshFilter mesh in GetComponentsInChildren<MeshFilter>())
+		// Inactive children are included, so hidden groups switch with the rest.
+		foreach (MeshFilter mesh in GetComponentsInChildren<MeshFilter>(true))
 		{
 			if (val)
 			{

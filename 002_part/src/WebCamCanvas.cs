@@ -30,8 +30,12 @@ public class WebCamCanvas : MonoBehaviour
 
         List<WebCamDevice> devices = WebCamTexture.devices.ToList<WebCamDevice>();
 
-        // The remembered camera is reused only if it is still present; device index 0 is treated
-        // as the front-facing one.
+        // The remembered camera, the saved one on a fresh start, is reused only if it is still
+        // present; device index 0 is treated as the front-facing one.
+        if(cameraName == "")
+        {
+            cameraName = GlobalData.Instance.camera;
+        }
         int index = devices.FindIndex(device => device.name == cameraName);
         if(index != -1)
         {

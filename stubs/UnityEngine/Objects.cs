@@ -90,18 +90,21 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
 
         /// <summary>Active objects only, this one first, then its children depth first.</summary>
-        public T[] GetComponentsInChildren<T>()
+        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
+
+        /// <summary>Inactive objects too when asked, this one first, then its children depth first.</summary>
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var list = new List<T>();
-            Collect(transform, list);
+            Collect(transform, list, includeInactive);
             return list.ToArray();
         }
 
-        static void Collect<T>(Transform t, List<T> list)
+        static void Collect<T>(Transform t, List<T> list, bool includeInactive)
         {
-            if (!t.gameObject.activeSelf) return;
+            if (!includeInactive && !t.gameObject.activeSelf) return;
             list.AddRange(t.gameObject.components.OfType<T>());
-            foreach (var c in t.children) Collect(c, list);
+            foreach (var c in t.children) Collect(c, list, includeInactive);
         }
 
         /// <summary>Calls the named method, private ones too, on every component that has it.</summary>
@@ -136,6 +139,7 @@ namespace UnityEngine
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);
     }
 
     public class Behaviour : Component

@@ -56,6 +56,9 @@ namespace Gaia.Tests
                 Assert.StartsWith("G-BLACK,", File.ReadAllText(Path.Combine(cache, "catalog.csv")));
                 Assert.True(File.Exists(Path.Combine(cache, "G-WHITE.png")));
             }
+            // A row whose smoothness is no number leaves the rows after it as they are.
+            var csv = Path.Combine(cache, "catalog.csv");
+            File.WriteAllText(csv, "G-ODD,odd.png,,0.5,smooth\n" + File.ReadAllText(csv));
             var (offline, offlineReported) = Setup();
             AssertStones(offline, offlineReported);
         }

@@ -130,13 +130,14 @@ namespace Gaia.Tests
         [Fact]
         public void CutBoxButtonSwitchesCutMeshes()
         {
-            var shows = Open("show;click CutBoxButton;show;click CutBoxButton;show");
+            var shows = Open("show;click CutBoxButton;show;click CutBoxButton;show;click CutBoxButton;toggle 竿石 洋型/Visible;show");
             Assert.Contains("/Controller/CutBoxButton", shows[0]);
             Assert.Contains("base-1 materials=[Standard#E6E6E1] triangles=12", shows[0]);
             Assert.DoesNotContain("base-1 materials=[Standard#E6E6E1] triangles=12", shows[1]);
             Assert.Contains("plate-1 materials=[Stainless] triangles=12", shows[1]);
             Assert.DoesNotContain("stone-1 materials=[Standard#1E1E1E] triangles=12", shows[1]);
             Assert.Contains("base-1 materials=[Standard#E6E6E1] triangles=12", shows[2]);
+            Assert.Matches(@"/Tombstone/竿石洋型/stone-3 materials=\[\S+\] triangles=(?!12 )", shows[3]);
             var noBox = TestPackage.Zip(Path.Combine(TestPackage.TempDir(), "nobox.mgs"), TestPackage.Entries(TestPackage.GaiaJson.Replace("cutboxes", "unused")));
             Assert.DoesNotContain("/Controller/CutBoxButton", Open("show", null, noBox)[0]);
         }
@@ -217,13 +218,15 @@ namespace Gaia.Tests
         public void WebCameraSwapsViewAndRemembersDevice()
         {
             var player = Player();
-            player.Environment["GAIA_WEBCAMS"] = "front,back";
+            player.Environment["GAIA_WEBCAMS"] = "front,back,side";
             var shows = Open("click WebCamButton;show;click ChangeCameraButton;click WebCamButton;show", player);
             Assert.Contains("/WebCamCanvas/VideoRenderPanel texture=1280x720", shows[0]);
             Assert.DoesNotContain("/Ground ", shows[0]);
             Assert.Contains("/Controller3/ChangeCameraButton", shows[0]);
             Assert.Contains("/Ground ", shows[1]);
             Assert.Contains("\"gaia.camera\": \"back\"", File.ReadAllText(Path.Combine(player.Data, "PlayerPrefs.json")));
+            Open("click WebCamButton;click ChangeCameraButton", player);
+            Assert.Contains("\"gaia.camera\": \"side\"", File.ReadAllText(Path.Combine(player.Data, "PlayerPrefs.json")));
         }
 
         [Fact]

@@ -80,6 +80,9 @@ namespace Gaia.Tests
                 Assert.Equal(DateTime.MinValue, table.Entries[1].LastModified);
                 Assert.Null(table.Entries[1].Description);
             }
+            var noTable = TestPackage.Zip(Path.Combine(TestPackage.TempDir(), "none.mgs"), TestPackage.Entries(TestPackage.GaiaJson.Replace("\"id\"", "\"material\":\"\",\"id\"")));
+            using (var pack = ZipPackage.Open(noTable))
+                Assert.Empty(pack.LoadMaterialTable().Entries);
         }
 
         [Fact]
@@ -130,9 +133,14 @@ namespace Gaia.Tests
         }
 
         [Fact]
-        public void ExtractToRefusesEntryOutsideTarget()
+        public void ExtractToReplacesFilesAndRefusesEntryOutsideTarget()
         {
             var dir = TestPackage.TempDir();
+            var older = Path.Combine(dir, "out", "a.bin");
+            Directory.CreateDirectory(Path.GetDirectoryName(older));
+            File.WriteAllBytes(older, new byte[] { 9, 9, 9 });
+            ZipPackage.ExtractTo(TestPackage.Zip(Path.Combine(dir, "a.mgs"), ("a.bin", new byte[] { 1 })), Path.GetDirectoryName(older));
+            Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(older));
             var bad = TestPackage.Zip(Path.Combine(dir, "bad.mgs"), ("../evil.txt", new byte[] { 1 }));
             var target = Path.Combine(dir, "out");
             Directory.CreateDirectory(target);
@@ -157,6 +165,7 @@ namespace Gaia.Tests
                 Assert.Equal(a.Groups.SelectMany(g => g.Parts).Select(p => (p.Id, p.Options)), b.Groups.SelectMany(g => g.Parts).Select(p => (p.Id, p.Options)));
                 Assert.Equal(zip.LoadItemThumbnail("item.png", 0), folder.LoadItemThumbnail("item.png", 0));
                 Assert.Equal(zip.LoadPartMesh(a.Groups[0].Parts[0]).Positions, folder.LoadPartMesh(b.Groups[0].Parts[0]).Positions);
+                Assert.Null(folder.LoadResource("res/missing.png"));
             }
         }
     }

@@ -86,10 +86,8 @@ namespace GaiaLib.Serialization
 
         public MaterialTable LoadMaterialTable()
         {
-            // A material name left empty in gaia.json yields a table with a null entry list, which
-            // Merge and UpdateMaterialTable cannot read.
             if (_materialFileName == string.Empty)
-                return new MaterialTable();
+                return new MaterialTable() { Entries = new List<MaterialEntry>() };
 
             using (var fs = File.OpenRead(Path.Combine(_rootDir, _materialFileName)))
             {
@@ -112,6 +110,8 @@ namespace GaiaLib.Serialization
 
         public byte[] LoadResource(string name)
         {
+            if (!File.Exists(Path.Combine(_rootDir, name)))
+                return null;
             return File.ReadAllBytes(Path.Combine(_rootDir, name));
         }
         public byte[] LoadThumbnail()

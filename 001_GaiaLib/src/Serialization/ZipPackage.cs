@@ -54,7 +54,7 @@ namespace GaiaLib.Serialization
                         throw new IOException("Entry is outside the target directory: " + entry.FileName);
                     }
 
-                    using (var file = File.OpenWrite(target))
+                    using (var file = File.Create(target))
                     {
                         entry.Extract(file);
                     }
@@ -130,7 +130,7 @@ namespace GaiaLib.Serialization
         {
             if (_materialEntry == string.Empty)
             {
-                return new MaterialTable();
+                return new MaterialTable() { Entries = new List<MaterialEntry>() };
             }
             return MaterialTableHelper.Load(_zip.Entries.Single(e => e.FileName == _materialEntry).OpenReader());
         }

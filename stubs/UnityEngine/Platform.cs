@@ -176,13 +176,11 @@ namespace UnityEngine
 
         public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight)
         {
-            this.deviceName = deviceName;
             this.requestedWidth = requestedWidth;
             this.requestedHeight = requestedHeight;
             width = height = 16;
         }
 
-        public string deviceName { get; }
         public bool isPlaying { get; private set; }
         public bool videoVerticallyMirrored => false;
         public int videoRotationAngle => 0;

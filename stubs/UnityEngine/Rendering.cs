@@ -22,7 +22,6 @@ namespace UnityEngine
         public Vector3[] vertices { get => _vertices.ToArray(); set => _vertices = new List<Vector3>(value); }
         public Vector3[] normals { get => _normals.ToArray(); set => _normals = new List<Vector3>(value); }
         public Vector2[] uv { get => _uv.ToArray(); set => _uv = new List<Vector2>(value ?? new Vector2[0]); }
-        public int vertexCount => _vertices.Count;
 
         public int[] triangles
         {

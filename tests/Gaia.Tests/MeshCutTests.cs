@@ -41,7 +41,7 @@ namespace Gaia.Tests
             Assert.Equal(1, mesh.subMeshCount);
             Assert.Equal(4.5f, Area(mesh), 3);
             Assert.DoesNotContain(mesh.triangles.Select(i => mesh.vertices[i]), p => p.x > 1e-4f && p.z < -1e-4f);
-            Assert.Equal(mesh.vertexCount, mesh.normals.Length);
+            Assert.Equal(mesh.vertices.Length, mesh.normals.Length);
             Assert.All(mesh.normals, n => Assert.Equal(1f, n.magnitude, 3));
         }
 

@@ -304,8 +304,8 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// The frame loop and the lifecycle that Unity drives; the Player calls Frame() once a frame and
-    /// builds scenes between BeginLoad and EndLoad.
+    /// The frame loop and the lifecycle that Unity drives; the Player registers the scenes' builders,
+    /// calls Frame() once a frame and StartNew() before each typed command.
     /// </summary>
     public static class Engine
     {

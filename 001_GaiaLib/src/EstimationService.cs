@@ -115,6 +115,7 @@ namespace GaiaLib
                 // 指定されたアイテムのみが対象
                 item.Visible = enabled;
                 item.Enabled = enabled;
+                Estimation.UpdateTotal();
                 return;
             }
 
@@ -127,11 +128,12 @@ namespace GaiaLib
 
             foreach (var it in items)
             {
-                // 指定されたアイテム以外は非表示にする
-                var visible = it == item ? enabled || visibledExist : false;
+                // Showing the item hides the others; hiding it leaves the others as they are.
+                var visible = it == item ? enabled : !enabled && visibledExist && it.Enabled;
                 it.Visible = visible;
                 it.Enabled = visible;
             }
+            Estimation.UpdateTotal();
         }
 
         public void UpdateMaterialTable(MaterialTable table)

@@ -48,16 +48,19 @@ namespace Gaia.Tests
         {
             var service = Service();
             var items = service.Estimation.Items;
+            items[1].Enabled = true;
             service.SetEnabled(items[1], false);
-            Assert.Equal(new[] { false, true }, items.Take(2).Select(i => i.Visible));
+            Assert.Equal(new[] { true, false }, items.Take(2).Select(i => i.Visible));
             service.SetEnabled(items[0], true);
             Assert.Equal(new[] { true, false }, items.Take(2).Select(i => i.Enabled));
             service.SetEnabled(items[0], false);
             Assert.False(items[0].Enabled);
+            Assert.Equal(300m, service.GetTotal());
             service.SetEnabled(items[1], true);
             service.SetEnabled(items[2], false);
             Assert.False(items[2].Visible);
             Assert.Equal(new[] { false, true, false }, items.Select(i => i.Enabled));
+            Assert.Equal(1000m, service.GetTotal());
         }
 
         [Fact]

@@ -83,6 +83,10 @@ namespace Gaia.Tests
             var noTable = TestPackage.Zip(Path.Combine(TestPackage.TempDir(), "none.mgs"), TestPackage.Entries(TestPackage.GaiaJson.Replace("\"id\"", "\"material\":\"\",\"id\"")));
             using (var pack = ZipPackage.Open(noTable))
                 Assert.Empty(pack.LoadMaterialTable().Entries);
+            var noTableDir = Path.Combine(TestPackage.TempDir(), "none");
+            ZipPackage.ExtractTo(noTable, noTableDir);
+            using (var folder = DirectoryPackage.Open(noTableDir))
+                Assert.Empty(folder.LoadMaterialTable().Entries);
         }
 
         [Fact]
@@ -141,6 +145,16 @@ namespace Gaia.Tests
             File.WriteAllBytes(older, new byte[] { 9, 9, 9 });
             ZipPackage.ExtractTo(TestPackage.Zip(Path.Combine(dir, "a.mgs"), ("a.bin", new byte[] { 1 })), Path.GetDirectoryName(older));
             Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(older));
+            var nested = Path.Combine(dir, "nested.mgs");
+            using (var zip = new ZipFile())
+            {
+                zip.AddDirectoryByName("empty");
+                zip.AddEntry("sub/deep/c.bin", new byte[] { 2 });
+                zip.Save(nested);
+            }
+            ZipPackage.ExtractTo(nested, Path.Combine(dir, "nested"));
+            Assert.True(Directory.Exists(Path.Combine(dir, "nested", "empty")));
+            Assert.Equal(new byte[] { 2 }, File.ReadAllBytes(Path.Combine(dir, "nested", "sub", "deep", "c.bin")));
             var bad = TestPackage.Zip(Path.Combine(dir, "bad.mgs"), ("../evil.txt", new byte[] { 1 }));
             var target = Path.Combine(dir, "out");
             Directory.CreateDirectory(target);
@@ -153,7 +167,6 @@ namespace Gaia.Tests
         {
             var mgs = TestPackage.Mgs("same.mgs");
             var dir = Path.Combine(Path.GetDirectoryName(mgs), "same");
-            Directory.CreateDirectory(Path.Combine(dir, "res"));
             ZipPackage.ExtractTo(mgs, dir);
             using (var zip = ZipPackage.Open(mgs))
             using (var folder = DirectoryPackage.Open(dir))

@@ -54,6 +54,11 @@ namespace GaiaLib.Serialization
                         throw new IOException("Entry is outside the target directory: " + entry.FileName);
                     }
 
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    if (entry.IsDirectory)
+                    {
+                        continue;
+                    }
                     using (var file = File.Create(target))
                     {
                         entry.Extract(file);

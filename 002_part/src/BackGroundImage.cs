@@ -99,6 +99,7 @@ public class BackgroundImage : MonoBehaviour
         UnityWebRequest request = UnityWebRequestTexture.GetTexture(url);
         yield return request.SendWebRequest();
         Texture2D texture = DownloadHandlerTexture.GetContent(request);
+        request.Dispose();
         float width = texture.width;
         float height = texture.height;
 

@@ -228,9 +228,10 @@ public class BackgroundSetting : MonoBehaviour
         yield return loader;
 
         var tex = loader.texture;
-        if (tex == null)
+        if (tex == null || !string.IsNullOrEmpty(loader.error))
         {
             Debug.LogError("Failed to load texture url:" + url);
+            yield break;
         }
 
         // ーーーーーーーーーーーーーーーーーーーー
@@ -239,6 +240,7 @@ public class BackgroundSetting : MonoBehaviour
         RenderSettings.skybox = defaultSkybox;
         RenderSettings.defaultReflectionMode = UnityEngine.Rendering.DefaultReflectionMode.Skybox;
         RenderSettings.customReflection = null;
+        RenderSettings.ambientMode = UnityEngine.Rendering.AmbientMode.Skybox;
         // ーーーーーーーーーーーーーーーーーーーー
 
         sunLight.transform.rotation = Quaternion.Euler(directions[this.textureIndex]);

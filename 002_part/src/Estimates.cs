@@ -451,7 +451,7 @@ public class Estimates : MonoBehaviour, IStoneMaterialHandler
             }
             else
             {
-                SelectPart(targetGroup, false);
+                SelectPart(targetGroup.transform.parent.gameObject, false);
             }
 
             for (int n = 0; n < estimateItems.Length; n++)
@@ -548,7 +548,8 @@ public class Estimates : MonoBehaviour, IStoneMaterialHandler
 
         lastMaterialUpdateDesc.targetTombstones.Clear();
 
-        var partAttr = selectedTombstoneParts.Last().GetComponent<GaiaPartAttribute>();
+        // A selection of groups without a primary part has no parts, and is taken as non-primary.
+        var partAttr = selectedTombstoneParts.LastOrDefault()?.GetComponent<GaiaPartAttribute>();
         // A primary part changes the item's primary material in the service, then all rows and the
         // total are refreshed.
         if (partAttr != null && partAttr.isPrimary)

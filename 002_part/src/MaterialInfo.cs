@@ -49,10 +49,11 @@ public class MaterialInfo : MonoBehaviour
         }
 
         string localPath = System.IO.Path.Combine(texturePath, "catalog.csv");
-        // An empty response is treated as offline, so the catalog cached by the last successful
-        // run is read instead.
-        if (www.text == "")
+        // An empty or failed response is treated as offline, so the catalog cached by the last
+        // successful run is read instead.
+        if (www.text == "" || !string.IsNullOrEmpty(www.error))
         {
+            www.Dispose();
             www = new WWW("file://" + localPath);
             while (!www.isDone)
             {
@@ -61,8 +62,8 @@ public class MaterialInfo : MonoBehaviour
         }
         else
         {
-            // The cache is overwritten only when the download returned text, so an outage never
-            // erases the last good catalog.
+            // The cache is overwritten only when the download succeeded with text, so an outage
+            // or an error page never erases the last good catalog.
             File.WriteAllBytes(localPath, www.bytes);
             Debug.Log("Update Catalog File (cache)");
         }
@@ -76,22 +77,25 @@ public class MaterialInfo : MonoBehaviour
         string line;
         while ((line = sr.ReadLine()) != null)
         {
-            // Each row needs at least two columns or sp[1] throws. Columns 3 and 4 are metallic
-            // and smoothness, and a row missing them throws IndexOutOfRange, which the
-            // FormatException handler does not catch.
+            // A row with fewer than two columns names no texture and is skipped. Columns 3 and 4
+            // are metallic and smoothness.
             var sp = line.Split(',');
+            if (sp.Length < 2)
+            {
+                continue;
+            }
             catalogNames.Add(sp[0]);
             catalogTexNames.Add(sp[1]);
 
-            // A malformed number falls back to 0 for both values, which keeps the four lists
-            // index-aligned with catalogNames.
+            // A malformed or missing number falls back to 0 for both values, which keeps the four
+            // lists index-aligned with catalogNames.
             try
             {
                 var metallic = float.Parse(sp[3]);
                 var smoothness = float.Parse(sp[4]);
                 metallics.Add(metallic);
                 smoothnesses.Add(smoothness);
-            } catch (FormatException)
+            } catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
             {
                 // ignored
                 metallics.Add(0f);
@@ -210,6 +214,7 @@ public class MaterialInfo : MonoBehaviour
                 if (tex == null)
                 {
                     // ダウンロード
+                    www.Dispose();
                     www = new WWW(catalogTexNames[idx]);
                     while (!www.isDone)
                     {
@@ -251,7 +256,8 @@ public class MaterialInfo : MonoBehaviour
                 callback(foundTmp);
             } else
             {
-                if (tex == null && www != null)
+                // A local '@' file that fails to load gets no texture.
+                if (tex == null && www != null && !embed)
                 {
                     tex = www.texture;
                 }

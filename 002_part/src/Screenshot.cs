@@ -53,6 +53,7 @@ public class Screenshot : MonoBehaviour
         screenImage.ReadPixels(new Rect(0, 0, width, height), 0, 0);
         screenImage.Apply();
         var bytes = screenImage.EncodeToPNG();
+        Destroy(screenImage);
 
         var dir = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyPictures), "Gaia");
         System.IO.Directory.CreateDirectory(dir);

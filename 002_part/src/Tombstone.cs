@@ -565,11 +565,12 @@ public class Tombstone : MonoBehaviour
 			{
 				if (originalMeshes.TryGetValue(mesh.gameObject, out var origMesh))
 				{
+					var cutSubMeshCount = mesh.sharedMesh.subMeshCount;
 					mesh.sharedMesh = origMesh;
-					if (origMesh.subMeshCount > 1)
+					if (cutSubMeshCount > origMesh.subMeshCount)
 					{
 						var mr = mesh.GetComponent<MeshRenderer>();
-						// The second slot is dropped when the original mesh is restored.
+						// The cut mesh's second slot is dropped when the original mesh is restored.
 						mr.sharedMaterials = new Material[] { mr.sharedMaterials[0] };
 					}
 				}

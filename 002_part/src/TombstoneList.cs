@@ -160,9 +160,14 @@ public class TombstoneList : MonoBehaviour
 
         var www = new WWW(url);
         while (!www.isDone) yield return null;
-        // The name is the URL's last segment, so a saved design with the same name is overwritten.
+        // The name is the URL's last segment, so a saved design with the same name is overwritten;
+        // a failed download writes nothing.
         var filename = Path.GetFileName(url);
-        File.WriteAllBytes(Path.Combine(tombstonePath, filename), www.bytes);
+        if (string.IsNullOrEmpty(www.error))
+        {
+            File.WriteAllBytes(Path.Combine(tombstonePath, filename), www.bytes);
+        }
+        www.Dispose();
 
         // 墓石データの作り直し
         SetupTombstones();

@@ -143,7 +143,7 @@ public class URLReceiver : MonoBehaviour
         foreach (var parts in query.Split('&'))
         {
             var xs = parts.Split('=');
-            var key = xs.Length == 1 ? null : Uri.UnescapeDataString(xs[0]).Replace('+', ' ');
+            var key = xs.Length == 1 ? string.Empty : Uri.UnescapeDataString(xs[0]).Replace('+', ' ');
             if (isFirst)
             {
                 if (!string.IsNullOrEmpty(key) && key.Contains("?"))

@@ -37,6 +37,11 @@ public class WebCamCanvas : MonoBehaviour
             cameraName = GlobalData.Instance.camera;
         }
         int index = devices.FindIndex(device => device.name == cameraName);
+        // The texture of an earlier start is released before a new one takes its place.
+        if(webCamTexture != null)
+        {
+            Destroy(webCamTexture);
+        }
         if(index != -1)
         {
             webCamTexture = new WebCamTexture(cameraName, 1280, 720);

@@ -98,7 +98,7 @@ namespace UnityEngine
     }
 
     /// <summary>Downloads over file:// and http(s):// through HttpClient, so the http_proxy setting applies.</summary>
-    public class WWW : YieldInstruction
+    public class WWW : YieldInstruction, IDisposable
     {
         static readonly HttpClient client = new HttpClient();
         readonly Task<byte[]> task;
@@ -130,6 +130,12 @@ namespace UnityEngine
         }
 
         public bool isDone => task.IsCompleted;
+
+        /// <summary>Null unless the download failed (no file, no connection, an HTTP error status).</summary>
+        public string error => task.IsFaulted ? task.Exception.GetBaseException().Message : null;
+
+        /// <summary>Nothing native is held here.</summary>
+        public void Dispose() { }
 
         public byte[] bytes
         {
@@ -223,7 +229,7 @@ namespace UnityEngine.Networking
         public override bool isDone => request.isDone;
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         internal System.Threading.Tasks.Task<byte[]> task;
         public string url { get; }
@@ -235,6 +241,9 @@ namespace UnityEngine.Networking
             task = WWW.Fetch(url);
             return new UnityWebRequestAsyncOperation(this);
         }
+
+        /// <summary>Nothing native is held here.</summary>
+        public void Dispose() { }
     }
 
     public static class UnityWebRequestTexture

@@ -37,7 +37,7 @@ namespace Gaia.Tests
             Assert.Same(black.texture, black.material.GetTexture(Shader.PropertyToID("_MainTex")));
             Assert.Equal(230f / 255, info.loadedMaterials[0].texture.GetPixel(0, 0).r, 3);
             Assert.Equal((4, "Unlit/Transparent"), (reported[1].texture.width, reported[1].material.shader.name));
-            Assert.NotEqual(5, reported[2].texture.width);
+            Assert.Null(reported[2].texture);
         }
 
         [Fact]
@@ -56,9 +56,10 @@ namespace Gaia.Tests
                 Assert.StartsWith("G-BLACK,", File.ReadAllText(Path.Combine(cache, "catalog.csv")));
                 Assert.True(File.Exists(Path.Combine(cache, "G-WHITE.png")));
             }
-            // A row whose smoothness is no number leaves the rows after it as they are.
+            // A row whose smoothness is no number, a short row and an empty one leave the rows after
+            // them as they are.
             var csv = Path.Combine(cache, "catalog.csv");
-            File.WriteAllText(csv, "G-ODD,odd.png,,0.5,smooth\n" + File.ReadAllText(csv));
+            File.WriteAllText(csv, "G-ODD,odd.png,,0.5,smooth\nG-SHORT,short.png\n\n" + File.ReadAllText(csv));
             var (offline, offlineReported) = Setup();
             AssertStones(offline, offlineReported);
         }

@@ -73,7 +73,7 @@ namespace Gaia.Tests
         [Fact]
         public void TapSelectsPartsOfItsItemAndEmptySpaceOrDragClears()
         {
-            var shows = Open("tap 960 540;show;tap 960 5;show;drag 40 0 left 960 540;show;click 台石;show");
+            var shows = Open("tap 960 540;show;tap 960 5;show;drag 40 0 left 960 540;show;click 台石;show;tap 960 400;show");
             Assert.Contains("/Tombstone/竿石和型/stone-1 materials=[Standard#1E1E1E, Highlight]", shows[0]);
             Assert.Contains("/Tombstone/竿石和型/stone-2 materials=[Standard#1E1E1E, Highlight]", shows[0]);
             Assert.Contains("selected=竿石 和型", shows[0]);
@@ -82,6 +82,9 @@ namespace Gaia.Tests
             Assert.Contains("/Tombstone/台石/base-1 materials=[Standard#E6E6E1, Highlight]", shows[3]);
             Assert.Contains("/Tombstone/台石/plate-1 materials=[Stainless] ", shows[3]);
             Assert.DoesNotContain("stone-1 materials=[Standard#1E1E1E, Highlight]", shows[3]);
+            // The plate, of no catalogue stone, selects its whole group.
+            Assert.Contains("/Tombstone/台石/plate-1 materials=[Stainless, Highlight]", shows[4]);
+            Assert.Contains("/Tombstone/台石/base-1 materials=[Standard#E6E6E1, Highlight]", shows[4]);
         }
 
         [Fact]
@@ -94,6 +97,25 @@ namespace Gaia.Tests
             Assert.Contains(Group + "竿石 和型/SubtotalValue text=\"￥50,000\"", shows[1]);
             Assert.Contains("TotalValue text=\"￥148,000-\"", shows[1]);
             Assert.Contains("/Tombstone/竿石和型/stone-1 materials=[Standard#E6E6E1]", shows[1]);
+
+            // An item whose stones are none of its primary material: the row selects no part, and a
+            // stone changes nothing.
+            var other = Open("show;click 竿石 和型;click MaterialButton;click 白御影;show", null, SampleWith("\"G-BLACK\"", "\"G-GRAY\""));
+            Assert.DoesNotContain("error:", other[0]);
+            Assert.Contains("/Tombstone/竿石和型/stone-1 materials=[Standard#1E1E1E]", other[1]);
+        }
+
+        /// <summary>The sample with a text replaced in its estimate.</summary>
+        static string SampleWith(string from, string to)
+        {
+            using (var zip = Ionic.Zip.ZipFile.Read(Sample))
+                return TestPackage.Zip(Path.Combine(TestPackage.TempDir(), "variant.mgs"), zip.Entries.Select(e =>
+                {
+                    var bytes = new MemoryStream();
+                    e.Extract(bytes);
+                    var text = System.Text.Encoding.UTF8.GetString(bytes.ToArray());
+                    return (e.FileName, e.FileName == "estimation.json" ? System.Text.Encoding.UTF8.GetBytes(text.Replace(from, to)) : bytes.ToArray());
+                }).ToArray());
         }
 
         [Fact]
@@ -179,7 +201,7 @@ namespace Gaia.Tests
         public void BackdropsSetSkyLightGroundAndPhoto()
         {
             var shows = Open("click BackgroundButton;click ThumbnailButton(Clone)#2;show;click ThumbnailButton(Clone)#5;show;" +
-                "click ThumbnailButton(Clone)#3;show;click ThumbnailButton(Clone)#4;" + TestPackage.Png(40, 30) + ";show");
+                "click ThumbnailButton(Clone)#3;show;click ThumbnailButton(Clone)#5;click ThumbnailButton(Clone)#4;" + TestPackage.Png(40, 30) + ";show");
             Assert.Equal(6, Regex.Matches(shows[0], "BackgroundSetting/.*ThumbnailButton\\(Clone\\)/Image texture=16x16").Count);
             Assert.Contains("skybox=SkyboxPlus/Cubemap ambient=Skybox reflection=Custom", shows[0]);
             Assert.Contains("/Sun shadows=Soft rotation=(50.00, 30.00, 0.00)", shows[0]);
@@ -187,7 +209,7 @@ namespace Gaia.Tests
             Assert.Contains("reflection=Skybox", shows[2]);
             Assert.DoesNotContain("/Ground ", shows[2]);
             Assert.Contains("/PictureCanvas/PictureRenderPanel texture=40x30", shows[3]);
-            Assert.Contains("skybox=Default-Skybox", shows[3]);
+            Assert.Contains("skybox=Default-Skybox ambient=Skybox", shows[3]);
         }
 
         [Fact]

@@ -48,7 +48,11 @@ namespace Gaia.Tests
                 var output = player.Run("url " + link + ";frames 90;show", TestPackage.Mgs());
                 Assert.Contains("scene Selection", output);
                 Assert.Contains("Thumbnail(Clone)/Name text=\"remote\"", output);
-                Assert.True(File.Exists(Path.Combine(player.Designs, "remote.mgs")));
+                var saved = Path.Combine(player.Designs, "remote.mgs");
+                Assert.Equal(new FileInfo(Path.Combine(folder, "designs", "remote.mgs")).Length, new FileInfo(saved).Length);
+                // A failed download leaves the saved design of that name as it was.
+                player.Run("url " + link.Replace("designs", "missing") + ";frames 90");
+                Assert.Equal(new FileInfo(Path.Combine(folder, "designs", "remote.mgs")).Length, new FileInfo(saved).Length);
             }
         }
     }

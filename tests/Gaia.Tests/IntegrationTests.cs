@@ -113,8 +113,8 @@ namespace Gaia.Tests
                 {
                     var bytes = new MemoryStream();
                     e.Extract(bytes);
-                    var text = System.Text.Encoding.UTF8.GetString(bytes.ToArray());
-                    return (e.FileName, e.FileName == "estimation.json" ? System.Text.Encoding.UTF8.GetBytes(text.Replace(from, to)) : bytes.ToArray());
+                    if (e.FileName != "estimation.json") return (e.FileName, bytes.ToArray());
+                    return (e.FileName, System.Text.Encoding.UTF8.GetBytes(System.Text.Encoding.UTF8.GetString(bytes.ToArray()).Replace(from, to)));
                 }).ToArray());
         }
 

@@ -49,10 +49,11 @@ namespace Gaia.Tests
                 Assert.Contains("scene Selection", output);
                 Assert.Contains("Thumbnail(Clone)/Name text=\"remote\"", output);
                 var saved = Path.Combine(player.Designs, "remote.mgs");
-                Assert.Equal(new FileInfo(Path.Combine(folder, "designs", "remote.mgs")).Length, new FileInfo(saved).Length);
+                var served = new FileInfo(Path.Combine(folder, "designs", "remote.mgs")).Length;
+                Assert.Equal(served, new FileInfo(saved).Length);
                 // A failed download leaves the saved design of that name as it was.
                 player.Run("url " + link.Replace("designs", "missing") + ";frames 90");
-                Assert.Equal(new FileInfo(Path.Combine(folder, "designs", "remote.mgs")).Length, new FileInfo(saved).Length);
+                Assert.Equal(served, new FileInfo(saved).Length);
             }
         }
     }

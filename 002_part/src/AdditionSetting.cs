@@ -147,7 +147,7 @@ public class AdditionSetting : MonoBehaviour
         rootAdditionObject.transform.position = point;
         rootAdditionObject.tag = "Additional";
         GameObject obj = Resources.Load ("Prefab/" + buttonName, typeof(GameObject)) as GameObject;
-        GameObject newObj = (GameObject)Instantiate (obj, rootAdditionObject.transform);
+        Instantiate (obj, rootAdditionObject.transform);
         return true;
     }
 

@@ -168,7 +168,7 @@ public class Estimates : MonoBehaviour, IStoneMaterialHandler
             string group = estimation.Items[i].Group;
             if (group == null || group.Length == 0)
             {
-                item = GameObject.Instantiate(prefab_estimate, list.transform) as GameObject;
+                item = GameObject.Instantiate(prefab_estimate, list.transform);
             }
             else if (IsSameGroup(currentGroupItem, group))
             {

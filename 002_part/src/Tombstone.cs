@@ -46,8 +46,7 @@ public class Tombstone : MonoBehaviour
 		bounds = GetBounds();
 		// Only x and z are centred; y is kept. For example, a centre of (0.3, 0.5, -0.2) gives a
 		// position of (-0.3, 0, 0.2).
-		Vector3 temp = new Vector3(-bounds.center.x, 0, -bounds.center.z);
-		transform.position = temp;
+		transform.position = new Vector3(-bounds.center.x, 0, -bounds.center.z);
 
 		// カットボックスの矯正後に更新
 		bounds = GetBounds();
@@ -221,7 +220,7 @@ public class Tombstone : MonoBehaviour
 						{
 							// The Matrix4x4 indexer is column-major (i = row + column * 4), so the
 							// 16 package values are read in column order.
-							mat[i] = (float)cb.matrix[i];
+							mat[i] = cb.matrix[i];
 						}
 					}
 					else
@@ -234,9 +233,9 @@ public class Tombstone : MonoBehaviour
 					Color colors = new Color(0, 0, 0f);
 					if (cb.color != null && cb.color.Count == 3)
 					{
-						colors.r = (float)cb.color[0];
-						colors.g = (float)cb.color[1];
-						colors.b = (float)cb.color[2];
+						colors.r = cb.color[0];
+						colors.g = cb.color[1];
+						colors.b = cb.color[2];
 					}
 
 					Bounds globalBounds = new Bounds();

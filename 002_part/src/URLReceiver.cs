@@ -153,6 +153,6 @@ public class URLReceiver : MonoBehaviour
             foreach (var val in Uri.UnescapeDataString(xs.Length == 1 ? xs[0] : xs[1]).Replace('+', ' ').Split(','))
                 nv.Add(key, val);
         }
-        return nv.Cast<string>().ToDictionary<string, string, string>(n => n, m => nv[m]);
+        return nv.Cast<string>().ToDictionary(n => n, m => nv[m]);
     }
 }

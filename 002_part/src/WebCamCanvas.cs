@@ -28,7 +28,7 @@ public class WebCamCanvas : MonoBehaviour
             return;
         }
 
-        List<WebCamDevice> devices = WebCamTexture.devices.ToList<WebCamDevice>();
+        List<WebCamDevice> devices = WebCamTexture.devices.ToList();
 
         // The remembered camera, the saved one on a fresh start, is reused only if it is still
         // present; device index 0 is treated as the front-facing one.
@@ -168,7 +168,7 @@ public class WebCamCanvas : MonoBehaviour
             return;
         }
 
-        List<WebCamDevice> devices = WebCamTexture.devices.ToList<WebCamDevice>();
+        List<WebCamDevice> devices = WebCamTexture.devices.ToList();
         if(devices.Count == 0)
         {
             return;

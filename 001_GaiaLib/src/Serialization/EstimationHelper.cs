@@ -74,14 +74,14 @@ namespace GaiaLib.Serialization
                 }
                 // The stored subtotal and total are taken as given, not recomputed from the
                 // details.
-                est.Subtotal = (decimal)item.subtotal;
+                est.Subtotal = item.subtotal;
                 // Must run after all details are added, since the account type follows the
                 // priciest detail.
                 est.UpdateAccountType();
                 est.MarkPrimaryMaterial();
                 estimation.Items.Add(est);
             }
-            estimation.Total = (decimal)data.total;
+            estimation.Total = data.total;
             return estimation;
         }
     }

@@ -245,7 +245,7 @@ namespace GaiaLib.Serialization
                         // V is flipped because glTF puts the texture origin at the top-left and
                         // Unity at the bottom-left.
                         var y = 1.0f - sr.ReadSingle();
-                        data.UVs1.Add((UnityEngine.Vector2)new UnityEngine.Vector3(x, y));
+                        data.UVs1.Add(new UnityEngine.Vector2(x, y));
                     }
                 }
                 data.Indices = new List<int>(part.IndexCount);

@@ -422,10 +422,10 @@ public class Estimates : MonoBehaviour, IStoneMaterialHandler
     /// <summary>
     /// The target is a part; its parent's name is the group name used to find the item.
     /// </summary>
-    private void SelectTombstoneWithMaterialGroup(GameObject targetGroup)
+    private void SelectTombstoneWithMaterialGroup(GameObject targetPart)
     {
-        var groupName = targetGroup.transform.parent.gameObject.name;
-        var material = targetGroup.GetComponent<GaiaPartAttribute>().originalMaterialId;
+        var groupName = targetPart.transform.parent.gameObject.name;
+        var material = targetPart.GetComponent<GaiaPartAttribute>().originalMaterialId;
 
         var item = estimationService.FindItemByGroup(groupName);
         if (item != null)
@@ -451,7 +451,7 @@ public class Estimates : MonoBehaviour, IStoneMaterialHandler
             }
             else
             {
-                SelectPart(targetGroup.transform.parent.gameObject, false);
+                SelectPart(targetPart.transform.parent.gameObject, false);
             }
 
             for (int n = 0; n < estimateItems.Length; n++)
@@ -478,7 +478,7 @@ public class Estimates : MonoBehaviour, IStoneMaterialHandler
                 }
                 else
                 {
-                    var materialName = targetGroup.GetComponent<GaiaPartAttribute>().originalMaterialName;
+                    var materialName = targetPart.GetComponent<GaiaPartAttribute>().originalMaterialName;
                     foreach (var g in nonGroupedTombstones)
                     {
                         SelectMatchedParts(g,

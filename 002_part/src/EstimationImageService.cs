@@ -46,10 +46,10 @@ public class EstimationImageService : MonoBehaviour
 
     }
 
-    public Texture2D GetImage(string partname)
+    public Texture2D GetImage(string itemName)
     {
         Texture2D tex;
-        if (images.TryGetValue(partname, out tex))
+        if (images.TryGetValue(itemName, out tex))
         {
             return tex;
         }

@@ -360,12 +360,12 @@ public class Tombstone : MonoBehaviour
 				var matForPrimary = item.GetPrimaryMaterial();
 				for (int j = 0; j < t.childCount; j++)
 				{
-					var oj = t.GetChild(j).GetComponent<GaiaPartAttribute>();
-					if(oj!=null)
+					var partData = t.GetChild(j).GetComponent<GaiaPartAttribute>();
+					if(partData!=null)
 					{
 						// Only parts whose material matches the item's primary material stay
 						// primary. ApplyStoneMaterial with applyPrimary touches only those parts.
-						oj.isPrimary = oj.materialId == matForPrimary;
+						partData.isPrimary = partData.materialId == matForPrimary;
 					}
 				}
 

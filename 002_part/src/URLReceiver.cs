@@ -5,7 +5,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using PathCombine = System.IO.Path;
+using System.IO;
 
 /// <summary>
 /// Takes designs and catalogues from the command line or from a URL and sends them to the right
@@ -32,7 +32,7 @@ public class URLReceiver : MonoBehaviour
         if (_launch && args.Length > 1)
         {
             _launch = false;        // logical fuse
-            var ext = PathCombine.GetExtension(args[1]);
+            var ext = Path.GetExtension(args[1]);
             var filename = args[1];
             // Other extensions are ignored, but the fuse stays blown.
             if (string.Equals(ext, ".mgs", StringComparison.OrdinalIgnoreCase))
@@ -78,23 +78,23 @@ public class URLReceiver : MonoBehaviour
             var unescaped_url = WWW.UnEscapeURL(uri.AbsolutePath);
             Debug.Log(unescaped_url);
 
-            var extension = PathCombine.GetExtension(unescaped_url);
+            var extension = Path.GetExtension(unescaped_url);
 
             // 墓石データ
             if (string.Equals(extension, ".mgs", StringComparison.OrdinalIgnoreCase))
             {
                 System.IO.Directory.CreateDirectory(GlobalData.TombstonesDirectory);
-                var destfile = PathCombine.Combine(GlobalData.TombstonesDirectory, PathCombine.GetFileName(unescaped_url));
+                var destfile = Path.Combine(GlobalData.TombstonesDirectory, Path.GetFileName(unescaped_url));
                 if (System.IO.File.Exists(destfile))
                 {
                     var dir = GlobalData.TombstonesDirectory;
-                    var filename = PathCombine.GetFileNameWithoutExtension(unescaped_url);
+                    var filename = Path.GetFileNameWithoutExtension(unescaped_url);
                     // Takes the first free numbered name: with abc.mgs taken it tries abc-1.mgs,
                     // then abc-2.mgs.
                     for (var i = 1; ; i++)
                     {
                         // abc-1.mgs
-                        var localfile = PathCombine.Combine(dir, string.Format("{0}-{1}{2}", filename,i, extension));
+                        var localfile = Path.Combine(dir, string.Format("{0}-{1}{2}", filename,i, extension));
                         if(!System.IO.File.Exists(localfile))
                         {
                             destfile = localfile;

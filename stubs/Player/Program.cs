@@ -1,5 +1,5 @@
 // Stand-in for the Unity player: it sets the paths, registers the resources, builds the scenes in
-// code, runs the frames and takes typed commands. The application's logic stays in 002_part.
+// code, runs the frames and takes typed commands. The application's logic stays in Gaia.
 using System;
 using System.IO;
 using System.Linq;
@@ -58,16 +58,16 @@ namespace Player
             return 0;
         }
 
-        /// <summary>002_part/StreamingAssets, looked for above the program and the current folder.</summary>
+        /// <summary>Gaia/StreamingAssets, looked for above the program and the current folder.</summary>
         static string FindStreamingAssets()
         {
             foreach (var start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
                 for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
                 {
-                    var path = Path.Combine(dir.FullName, "002_part", "StreamingAssets");
+                    var path = Path.Combine(dir.FullName, "Gaia", "StreamingAssets");
                     if (Directory.Exists(path)) return path;
                 }
-            return Path.Combine(Directory.GetCurrentDirectory(), "002_part", "StreamingAssets");
+            return Path.Combine(Directory.GetCurrentDirectory(), "Gaia", "StreamingAssets");
         }
 
         static void Run(string line)

@@ -24,7 +24,7 @@ namespace TouchScript.Pointers
 
 namespace TouchScript.Hit
 {
-    /// <summary>What a pointer hit; kept because 002_part names its namespace. The gestures here report screen positions only.</summary>
+    /// <summary>What a pointer hit; kept because the application names its namespace. The gestures here report screen positions only.</summary>
     public struct HitData
     {
     }

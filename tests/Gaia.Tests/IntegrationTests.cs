@@ -15,7 +15,7 @@ namespace Gaia.Tests
 
     public class IntegrationTests : IClassFixture<CatalogFixture>
     {
-        static readonly string Sample = TestPackage.Repo("002_part/StreamingAssets/Samples/Sample.mgs");
+        static readonly string Sample = TestPackage.Repo("Gaia/StreamingAssets/Samples/Sample.mgs");
         readonly CatalogFixture catalog;
 
         public IntegrationTests(CatalogFixture catalog) { this.catalog = catalog; }

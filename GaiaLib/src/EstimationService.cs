@@ -123,13 +123,11 @@ namespace GaiaLib
 
             // 指定されたグループに属しているアイテム
             var items = Estimation.Items.Where(x => x.Group == item.Group).ToArray();
-            // グループ中ですでに表示状態になっている他のアイテムがあるかどうか
-            var visibledExist = items.Any(x => x != item && x.Enabled);
 
             foreach (var it in items)
             {
                 // Showing the item hides the others; hiding it leaves the others as they are.
-                var visible = it == item ? enabled : !enabled && visibledExist && it.Enabled;
+                var visible = it == item ? enabled : !enabled && it.Enabled;
                 it.Visible = visible;
                 it.Enabled = visible;
             }

@@ -110,9 +110,10 @@ namespace GaiaLib.Serialization
 
         public byte[] LoadResource(string name)
         {
-            if (!File.Exists(Path.Combine(_rootDir, name)))
+            var path = Path.Combine(_rootDir, name);
+            if (!File.Exists(path))
                 return null;
-            return File.ReadAllBytes(Path.Combine(_rootDir, name));
+            return File.ReadAllBytes(path);
         }
         public byte[] LoadThumbnail()
         {
